@@ -1,0 +1,1420 @@
+using DataAccess;
+using GenClassLibrary;
+using System;
+using System.Collections.Generic;
+using System.Data;
+using System.Data.SqlClient;
+using System.Linq;
+using System.Web;
+using System.Web.UI;
+using System.Web.UI.HtmlControls;
+using System.Web.UI.WebControls;
+
+
+namespace ConvertApp
+{
+    public partial class ConvertLevel2 : System.Web.UI.Page
+    {
+        GenClass obj = new GenClass();
+        SqlConnection con;
+
+        protected void Page_Load(object sender, EventArgs e)
+        {
+            
+            if (!Page.IsPostBack)
+            {
+                
+                DropDownListProg.Items.Insert(0, new ListItem("-Select All-", "0"));
+          
+                BindBusinessProcess();
+            }
+        }
+        private void BindBusinessProcess()
+        {
+            try
+            {
+                con = obj.Connect();
+                SqlCommand cmd = new SqlCommand("SP_Select_BP_Level2", con);
+                cmd.CommandType = CommandType.StoredProcedure;
+                SqlDataAdapter adp = new SqlDataAdapter(cmd);
+                DataTable dt = new DataTable();
+                adp.Fill(dt);
+                if (dt.Rows.Count > 0)
+                {
+
+                    DropDownListBusProc.DataSource = dt;
+                    DropDownListBusProc.DataTextField = "Name";
+                    DropDownListBusProc.DataValueField = "ID";
+                    DropDownListBusProc.DataBind();
+                }
+                else
+                {
+
+                }
+
+            }
+
+            catch (Exception ex)
+            {
+                throw ex;
+            }
+            finally
+            {
+                if (con.State == ConnectionState.Open)
+                {
+                    con.Close();
+                }
+
+            }
+        }
+
+        private void BindProgram()
+        {
+            try
+            {
+                con = obj.Connect();
+
+                SqlCommand cmd = new SqlCommand("SP_Select_PRG_NM_Level2", con);
+                cmd.CommandType = CommandType.StoredProcedure;
+                cmd.Parameters.AddWithValue("@business_process", DropDownListBusProc.SelectedValue);
+                SqlDataAdapter adp = new SqlDataAdapter(cmd);
+                DataTable dt = new DataTable();
+                adp.Fill(dt);
+                if (dt.Rows.Count > 0)
+                {
+
+                    DropDownListProg.DataSource = dt;
+                    DropDownListProg.DataTextField = "Name";
+                    DropDownListProg.DataValueField = "ID";
+                    DropDownListProg.DataBind();
+                }
+                else
+                {
+
+                }
+
+            }
+
+            catch (Exception ex)
+            {
+                throw ex;
+            }
+            finally
+            {
+                if (con.State == ConnectionState.Open)
+                {
+                    con.Close();
+                }
+
+            }
+        }
+        protected void DropDownListBusProc_SelectedIndexChanged(object sender, EventArgs e)
+        {
+            BindProgram();
+        }
+        private void BindGrid()
+        {
+            try
+            {
+                con = obj.Connect();
+                DataSet ds = new DataSet();
+                List<SqlParameter> Param = new List<SqlParameter>();
+                Param.Add(new SqlParameter("@business_process", DropDownListBusProc.SelectedValue.Trim()));
+                Param.Add(new SqlParameter("@program_name", DropDownListProg.SelectedValue.Trim()));
+                ds = DataAccessUtility.SelectDataSetViaStoreProcedureParam("SP_Select_LVL2_SQLS", Param);
+                if (ds.Tables[0].Rows.Count == 0)
+                {
+                    GridView1.DataSource = null;
+                }
+                else
+                {
+                    GridView1.DataSource = ds;
+                }
+                GridView1.DataBind();
+            }
+            catch (Exception ex)
+            {
+                throw ex;
+            }
+        }
+
+        protected void Button1_Click(object sender, EventArgs e)
+        {
+            try
+            {
+                con = obj.Connect();
+                SqlCommand cmd = new SqlCommand("SP_DELETE_Level2", con);
+                cmd.CommandType = CommandType.StoredProcedure;
+                cmd.Parameters.AddWithValue("@business_process", DropDownListBusProc.SelectedValue);
+                cmd.Parameters.AddWithValue("@program_name", DropDownListProg.SelectedValue);
+                int cnt = cmd.ExecuteNonQuery();
+
+                SqlCommand cmd2 = new SqlCommand("SP_Select_Groups", con);
+                cmd2.CommandType = CommandType.StoredProcedure;
+                cmd2.Parameters.AddWithValue("@business_process", DropDownListBusProc.SelectedValue);
+                cmd2.Parameters.AddWithValue("@program_name", DropDownListProg.SelectedValue);
+                SqlDataAdapter adp = new SqlDataAdapter(cmd2);
+                DataSet ds = new DataSet();
+                adp.Fill(ds);
+                foreach (DataTable dt in ds.Tables)
+                {
+                    foreach (DataRow dr in dt.Rows)
+                    {
+                        AddColumn(dr["lvl1_business_process"].ToString(), dr["lvl1_program_name"].ToString());
+                        AddTables(dr["lvl1_business_process"].ToString(), dr["lvl1_program_name"].ToString());
+                        AddLevel2(dr["lvl1_business_process"].ToString(), dr["lvl1_program_name"].ToString());
+                    }
+                }
+            }
+            catch (Exception ex)
+            {
+                throw ex;
+            }
+            finally
+            {
+                if (con.State == ConnectionState.Open)
+                {
+                    con.Close();
+                }
+
+            }
+        }
+
+        private void AddColumn(string businesss_process, string program_name)
+        {
+            try
+            {
+                con = obj.Connect();
+                SqlCommand cmd = new SqlCommand("SP_SelectSqlToConvert", con);
+                cmd.CommandType = CommandType.StoredProcedure;
+                cmd.Parameters.AddWithValue("@business_process", businesss_process);
+                cmd.Parameters.AddWithValue("@program_name", program_name);
+                SqlDataAdapter adp = new SqlDataAdapter(cmd);
+                DataSet ds = new DataSet();
+                adp.Fill(ds);
+                foreach (DataTable dt in ds.Tables)
+                {
+                    foreach (DataRow dr in dt.Rows)
+                    {
+                        try
+                        {
+                            string sql_sts = "";
+                            int qs_col_no = 0;
+                            string sub_query_sts = "";
+                            int count = 0;
+                            if (dr["sql_type"].ToString() == "SELECT")
+                            {
+                                if (dr["lvl1_program_text"].ToString().ToUpper().StartsWith("SELECT") && dr["lvl1_program_text"].ToString().ToUpper().EndsWith(";"))
+                                {
+                                    if (!dr["lvl1_program_text"].ToString().ToUpper().Contains("FROM"))
+                                    {
+
+                                        //Create Sequence
+                                        string startText = "SELECT";
+                                        string endText = ";";
+                                        int startIndex = dr["lvl1_program_text"].ToString().ToUpper().IndexOf(startText) + startText.Length;
+                                        int endIndex = dr["lvl1_program_text"].ToString().ToUpper().IndexOf(endText);
+                                        string SeqText = dr["lvl1_program_text"].ToString().ToUpper().Substring(startIndex, endIndex - startIndex);
+                                        if (SeqText.Contains(","))
+                                        {
+                                            string[] commaseparated = SeqText.Split(',');
+
+                                            foreach (string seqname in commaseparated)
+                                            {
+                                                SqlCommand Seqcmd = new SqlCommand("SP_InsertQuerySeq", con);
+                                                Seqcmd.CommandType = CommandType.StoredProcedure;
+                                                Seqcmd.Parameters.AddWithValue("@business_process", dr["lvl1_business_process"].ToString().Trim());
+                                                Seqcmd.Parameters.AddWithValue("@program_name", dr["lvl1_program_name"].ToString().Trim());
+                                                Seqcmd.Parameters.AddWithValue("@sql_no", dr["sql_no"].ToString());
+                                                Seqcmd.Parameters.AddWithValue("@col_name", seqname);
+                                                string aliasname = "";
+                                                if (seqname.Contains("END "))
+                                                {
+                                                    aliasname = TextFollowing(seqname, "END ");
+                                                }
+                                                Seqcmd.Parameters.AddWithValue("@alias_name", aliasname);
+                                                if (seqname.Contains("SELECT"))
+                                                {
+                                                    sub_query_sts = "Y";
+                                                }
+                                                else
+                                                {
+                                                    sub_query_sts = "N";
+                                                }
+
+                                                if (count == 0)
+                                                {
+                                                    qs_col_no = 1;
+                                                    count = Convert.ToInt32(dr["sql_no"].ToString());
+                                                }
+                                                else
+                                                {
+                                                    if (count == Convert.ToInt32(dr["sql_no"].ToString()))
+                                                    {
+                                                        qs_col_no += 1;
+                                                    }
+                                                    else
+                                                    {
+                                                        qs_col_no = 1;
+                                                        count = Convert.ToInt32(dr["sql_no"].ToString());
+                                                    }
+                                                }
+                                                Seqcmd.Parameters.AddWithValue("@sub_query_sts", sub_query_sts);
+                                                Seqcmd.Parameters.AddWithValue("@qs_col_no", qs_col_no);
+                                                int tblcount = Seqcmd.ExecuteNonQuery();
+                                            }
+
+                                        }
+
+                                        else
+                                        {
+
+                                            SqlCommand Seqcmd = new SqlCommand("SP_InsertQuerySeq", con);
+                                            Seqcmd.CommandType = CommandType.StoredProcedure;
+                                            Seqcmd.Parameters.AddWithValue("@business_process", dr["lvl1_business_process"].ToString().Trim());
+                                            Seqcmd.Parameters.AddWithValue("@program_name", dr["lvl1_program_name"].ToString().Trim());
+                                            Seqcmd.Parameters.AddWithValue("@sql_no", dr["sql_no"].ToString());
+                                            Seqcmd.Parameters.AddWithValue("@col_name", SeqText);
+                                            string aliasname = "";
+                                            if (SeqText.Contains("END "))
+                                            {
+                                                aliasname = TextFollowing(SeqText, "END ");
+                                            }
+                                            Seqcmd.Parameters.AddWithValue("@alias_name", aliasname);
+                                            if (sql_sts != "")
+                                            {
+                                                sub_query_sts = sql_sts;
+                                            }
+                                            else
+                                            {
+                                                if (SeqText.Contains("SELECT"))
+                                                {
+                                                    sub_query_sts = "Y";
+                                                }
+                                                else
+                                                {
+                                                    sub_query_sts = "N";
+                                                }
+                                            }
+                                            if (count == 0)
+                                            {
+                                                qs_col_no = 1;
+                                                count = Convert.ToInt32(dr["sql_no"].ToString());
+                                            }
+                                            else
+                                            {
+                                                if (count == Convert.ToInt32(dr["sql_no"].ToString()))
+                                                {
+                                                    qs_col_no += 1;
+                                                }
+                                                else
+                                                {
+                                                    qs_col_no = 1;
+                                                    count = Convert.ToInt32(dr["sql_no"].ToString());
+                                                }
+                                            }
+                                            Seqcmd.Parameters.AddWithValue("@sub_query_sts", sub_query_sts);
+                                            Seqcmd.Parameters.AddWithValue("@qs_col_no", qs_col_no);
+                                            int tblcount = Seqcmd.ExecuteNonQuery();
+                                        }
+                                    }
+                                }
+                            }
+                            else if (dr["sql_type"].ToString() == "ISELECT")
+                            {
+                                string mainString = "";
+                                string insertPart = "";
+                                string selectPart = "";
+                                string mainpart = "";
+                                string wherepart = "";
+                                string forbiddenWord4 = "";
+                                int counter = 0;
+                                int counter2 = 0;
+                                string startText = "SELECT";
+                                string endText;
+                                if (dr["lvl1_program_text"].ToString().ToUpper().Contains("FROM"))
+                                {
+                                    endText = "FROM";
+                                    int startIndex = dr["lvl1_program_text"].ToString().ToUpper().IndexOf(startText) + startText.Length;
+                                    int endIndex = dr["lvl1_program_text"].ToString().ToUpper().IndexOf(endText);
+                                    string SelectSegment = dr["lvl1_program_text"].ToString().ToUpper().Substring(startIndex, endIndex - startIndex);
+                                    if (!SelectSegment.Contains("SELECT"))
+                                    {
+                                        wherepart = SelectSegment;
+                                    }
+                                    int calint = 0;
+                                    string ResPiceofString = "FROM";
+                                    while ((calint = dr["lvl1_program_text"].ToString().ToUpper().IndexOf(ResPiceofString, calint)) != -1)
+                                    {
+                                        calint += ResPiceofString.Length;
+                                        ++counter;
+
+                                    }
+                                    bool conFrom = false;
+                                    if (counter > 1)
+                                    {
+                                        if (dr["lvl1_program_text"].ToString().ToUpper().Contains("JOIN"))
+                                        {
+                                            if (dr["lvl1_program_text"].ToString().ToUpper().Contains("FROM("))
+                                            {
+                                                startText = "FROM(";
+                                                conFrom = true;
+                                            }
+
+                                            endText = "JOIN";
+                                            int startIndex2 = dr["lvl1_program_text"].ToString().ToUpper().IndexOf(startText) + startText.Length;
+                                            int endIndex2 = dr["lvl1_program_text"].ToString().ToUpper().IndexOf(endText);
+                                            int gcal = 0;
+                                            int gresindex = 0;
+                                            mainString = dr["lvl1_program_text"].ToString().ToUpper().Substring(startIndex2, endIndex2 - startIndex2);
+                                            while ((gcal = mainString.IndexOf("FROM", gcal)) != -1)
+                                            {
+                                                if (gcal != -1)
+                                                {
+                                                    gresindex = gcal;
+                                                }
+                                                ++gcal;
+                                            }
+                                            if (gresindex != 0)
+                                            {
+                                                insertPart = mainString.Remove(gresindex);
+                                                if (conFrom)
+                                                {
+                                                    insertPart = insertPart.Replace("SELECT", ",");
+                                                }
+                                            }
+                                            else
+                                            {
+                                                insertPart = mainString;
+                                            }
+                                        }
+                                        else
+                                        {
+                                            endText = "WHERE";
+                                            int startIndex2 = dr["lvl1_program_text"].ToString().ToUpper().IndexOf(startText) + startText.Length;
+                                            int endIndex2 = dr["lvl1_program_text"].ToString().ToUpper().IndexOf(endText);
+                                            selectPart = dr["lvl1_program_text"].ToString().ToUpper().Substring(startIndex2, endIndex2 - startIndex2);
+                                            int gcal = 0;
+
+                                            while ((gcal = selectPart.ToString().ToUpper().IndexOf(ResPiceofString, gcal)) != -1)
+                                            {
+                                                gcal += ResPiceofString.Length;
+                                                ++counter2;
+                                            }
+                                            int startIndex3 = dr["lvl1_program_text"].ToString().ToUpper().IndexOf(startText) + startText.Length;
+                                            int findex2 = 0;
+                                            if (counter2 > 1)
+                                            {
+                                                findex2 = selectPart.ToString().ToUpper().LastIndexOf("FROM");
+                                                mainpart = selectPart.ToUpper().Substring(0, findex2 - 0);
+
+                                            }
+                                            else if (counter2 == 1)
+                                            {
+                                                findex2 = selectPart.ToString().ToUpper().LastIndexOf("FROM");
+                                                mainpart = selectPart.ToUpper().Substring(0, findex2 - 0);
+                                            }
+                                            else
+                                            {
+                                                mainpart = selectPart;
+                                            }
+                                        }
+
+                                    }
+                                    else
+                                    {
+                                        endText = "FROM";
+
+                                    }
+
+
+
+
+
+
+                                }
+                                else
+                                {
+                                    endText = ";";
+                                    int startIndex2 = dr["lvl1_program_text"].ToString().ToUpper().IndexOf(startText) + startText.Length;
+                                    int endIndex2 = dr["lvl1_program_text"].ToString().ToUpper().IndexOf(endText) + endText.Length;
+                                    forbiddenWord4 = dr["lvl1_program_text"].ToString().ToUpper().Substring(startIndex2, endIndex2 - startIndex2);
+
+
+
+                                }
+
+                                if (insertPart != "")
+                                {
+                                    mainString = insertPart;
+                                }
+                                if (mainString != mainpart)
+                                {
+                                    mainString += mainpart;
+                                }
+                                if (mainString != wherepart)
+                                {
+                                    mainString += wherepart;
+                                }
+                                if (mainString != forbiddenWord4)
+                                {
+                                    mainString += forbiddenWord4;
+                                }
+
+                                List<int> lstopenbrace = new List<int>();
+                                List<int> lstclosebrace = new List<int>();
+                                int check = 1;
+                                char[] chars = mainString.ToUpper().ToCharArray();
+                                for (int i = 0; i < chars.Length; i++)
+                                {
+                                    if (chars[i] == '(')
+                                    {
+                                        lstopenbrace.Add(i);
+                                        check += 1;
+                                    }
+                                    else if (chars[i] == ')')
+                                    {
+                                        lstclosebrace.Add(i);
+                                        check -= 1;
+                                    }
+                                    if (check == 0)
+                                        break;
+                                }
+
+                                for (int i = 0; i < lstopenbrace.Count; i++)
+                                {
+                                    string forSelect = mainString.ToString().ToUpper().Substring(lstopenbrace[i], lstclosebrace[i] - lstopenbrace[i]);
+                                    if (forSelect.Contains(','))
+                                    {
+                                        string SelectSegment = forSelect.Replace(",", "~");
+                                        mainString = mainString.Replace(forSelect, SelectSegment);
+                                    }
+                                }
+
+
+
+                                mainString = mainString.Replace("'0000000000',1,10", "'0000000000'~1~10");
+                                foreach (string seqname in mainString.Split(','))
+                                {
+                                    SqlCommand Seqcmd = new SqlCommand("SP_InsertQuerySeq", con);
+                                    Seqcmd.CommandType = CommandType.StoredProcedure;
+                                    Seqcmd.Parameters.AddWithValue("@business_process", dr["lvl1_business_process"].ToString().Trim());
+                                    Seqcmd.Parameters.AddWithValue("@program_name", dr["lvl1_program_name"].ToString().Trim());
+                                    Seqcmd.Parameters.AddWithValue("@sql_no", dr["sql_no"].ToString());
+                                    Seqcmd.Parameters.AddWithValue("@col_name", seqname.Replace("~", ","));
+                                    string aliasname = "";
+                                    if (seqname.Contains("END "))
+                                    {
+                                        aliasname = TextFollowing(seqname, "END ");
+                                    }
+                                    Seqcmd.Parameters.AddWithValue("@alias_name", aliasname);
+
+                                    if (seqname.Contains("SELECT"))
+                                    {
+                                        sub_query_sts = "Y";
+                                    }
+                                    else
+                                    {
+                                        sub_query_sts = "N";
+                                    }
+
+                                    if (count == 0)
+                                    {
+                                        qs_col_no = 1;
+                                        count = Convert.ToInt32(dr["sql_no"].ToString());
+                                    }
+                                    else
+                                    {
+                                        if (count == Convert.ToInt32(dr["sql_no"].ToString()))
+                                        {
+                                            qs_col_no += 1;
+                                        }
+                                        else
+                                        {
+                                            qs_col_no = 1;
+                                            count = Convert.ToInt32(dr["sql_no"].ToString());
+                                        }
+                                    }
+                                    Seqcmd.Parameters.AddWithValue("@sub_query_sts", sub_query_sts);
+                                    Seqcmd.Parameters.AddWithValue("@qs_col_no", qs_col_no);
+                                    int tblcount = Seqcmd.ExecuteNonQuery();
+                                }
+
+                            }
+                            else if (dr["sql_type"].ToString() == "CREATE")
+                            {
+                                string startText = "(";
+                                string endText = ")";
+                                int startIndex = dr["lvl1_program_text"].ToString().ToUpper().IndexOf(startText) + startText.Length;
+                                int endIndex = dr["lvl1_program_text"].ToString().ToUpper().IndexOf(endText);
+                                string SelectSegment = "";
+                                SelectSegment = dr["lvl1_program_text"].ToString().ToUpper().Substring(startIndex, endIndex - startIndex);
+                                SelectSegment = SelectSegment.TrimStart();
+                                if (SelectSegment.Contains(","))
+                                {
+                                    string[] commaseparated = SelectSegment.Split(',');
+                                    List<string> strlist = new List<string>();
+                                    foreach (string str in commaseparated)
+                                    {
+                                        if (str.Contains(" "))
+                                        {
+                                            string str1 = str.TrimStart().Split(' ')[0];
+                                            strlist.Add(str1.ToString());
+                                        }
+                                    }
+                                    SelectSegment = string.Join(",", strlist);
+                                    foreach (string seqname in SelectSegment.Split(','))
+                                    {
+                                        SqlCommand Seqcmd = new SqlCommand("SP_InsertQuerySeq", con);
+                                        Seqcmd.CommandType = CommandType.StoredProcedure;
+                                        Seqcmd.Parameters.AddWithValue("@business_process", dr["lvl1_business_process"].ToString().Trim());
+                                        Seqcmd.Parameters.AddWithValue("@program_name", dr["lvl1_program_name"].ToString().Trim());
+                                        Seqcmd.Parameters.AddWithValue("@sql_no", dr["sql_no"].ToString());
+                                        Seqcmd.Parameters.AddWithValue("@col_name", seqname);
+                                        string aliasname = "";
+                                        if (seqname.Contains("END "))
+                                        {
+                                            aliasname = TextFollowing(seqname, "END ");
+                                        }
+                                        Seqcmd.Parameters.AddWithValue("@alias_name", aliasname);
+                                        if (seqname.Contains("SELECT"))
+                                        {
+                                            sub_query_sts = "Y";
+                                        }
+                                        else
+                                        {
+                                            sub_query_sts = "N";
+                                        }
+                                        if (count == 0)
+                                        {
+                                            qs_col_no = 1;
+                                            count = Convert.ToInt32(dr["sql_no"].ToString());
+                                        }
+                                        else
+                                        {
+                                            if (count == Convert.ToInt32(dr["sql_no"].ToString()))
+                                            {
+                                                qs_col_no += 1;
+                                            }
+                                            else
+                                            {
+                                                qs_col_no = 1;
+                                                count = Convert.ToInt32(dr["sql_no"].ToString());
+                                            }
+                                        }
+                                        Seqcmd.Parameters.AddWithValue("@sub_query_sts", sub_query_sts);
+                                        Seqcmd.Parameters.AddWithValue("@qs_col_no", qs_col_no);
+                                        int tblcount = Seqcmd.ExecuteNonQuery();
+                                    }
+                                }
+                                else
+                                {
+
+
+                                    SqlCommand Seqcmd = new SqlCommand("SP_InsertQuerySeq", con);
+                                    Seqcmd.CommandType = CommandType.StoredProcedure;
+                                    Seqcmd.Parameters.AddWithValue("@business_process", dr["lvl1_business_process"].ToString().Trim());
+                                    Seqcmd.Parameters.AddWithValue("@program_name", dr["lvl1_program_name"].ToString().Trim());
+                                    Seqcmd.Parameters.AddWithValue("@sql_no", dr["sql_no"].ToString());
+                                    Seqcmd.Parameters.AddWithValue("@col_name", SelectSegment);
+                                    string aliasname = "";
+                                    if (SelectSegment.Contains("END "))
+                                    {
+                                        aliasname = TextFollowing(SelectSegment, "END ");
+                                    }
+                                    Seqcmd.Parameters.AddWithValue("@alias_name", aliasname);
+                                    if (sql_sts != "")
+                                    {
+                                        sub_query_sts = sql_sts;
+                                    }
+                                    else
+                                    {
+                                        if (SelectSegment.Contains("SELECT"))
+                                        {
+                                            sub_query_sts = "Y";
+                                        }
+                                        else
+                                        {
+                                            sub_query_sts = "N";
+                                        }
+                                    }
+                                    if (count == 0)
+                                    {
+                                        qs_col_no = 1;
+                                        count = Convert.ToInt32(dr["sql_no"].ToString());
+                                    }
+                                    else
+                                    {
+                                        if (count == Convert.ToInt32(dr["sql_no"].ToString()))
+                                        {
+                                            qs_col_no += 1;
+                                        }
+                                        else
+                                        {
+                                            qs_col_no = 1;
+                                            count = Convert.ToInt32(dr["sql_no"].ToString());
+                                        }
+                                    }
+                                    Seqcmd.Parameters.AddWithValue("@sub_query_sts", sub_query_sts);
+                                    Seqcmd.Parameters.AddWithValue("@qs_col_no", qs_col_no);
+                                    int tblcount = Seqcmd.ExecuteNonQuery();
+                                }
+
+                            }
+                            else if (dr["sql_type"].ToString() == "UPDATE")
+                            {
+
+                            }
+
+                        }
+                        catch (Exception ex)
+                        {
+
+                        }
+                    }
+                }
+            }
+
+            catch (Exception ex)
+            {
+
+            }
+            finally
+            {
+                if (con.State == ConnectionState.Open)
+                {
+                    con.Close();
+                }
+
+            }
+        }
+
+        private void AddTables(string businesss_process, string program_name)
+        {
+            try
+            {
+                con = obj.Connect();
+                SqlCommand cmd = new SqlCommand("SP_SelectLevel1", con);
+                cmd.CommandType = CommandType.StoredProcedure;
+                cmd.Parameters.AddWithValue("@business_process", businesss_process);
+                cmd.Parameters.AddWithValue("@program_name", program_name);
+                SqlDataAdapter adp = new SqlDataAdapter(cmd);
+                DataSet ds = new DataSet();
+                adp.Fill(ds);
+                foreach (DataTable dt in ds.Tables)
+                {
+                    int count = 0;
+                    int cnt1 = 0;
+                    bool cntStsFrom = false;
+                    foreach (DataRow dr in dt.Rows)
+                    {
+                        try
+                        {
+                            bool cntStsComma = false;
+                            bool cntStsCommaWhere = false;
+                            List<string> TblNames = new List<string>();
+                            string tableName = dr["lvl1_program_text"].ToString().ToUpper();
+                            string sqlsts = "";
+                            string sqltype = "";
+                            if (dr["lvl1_program_text"].ToString().ToUpper().Contains("FROM"))
+                            {
+                                if (dr["lvl1_program_text"].ToString().ToUpper().Contains("SELECT"))
+                                {
+                                    sqlsts = "Y";
+                                }
+                                else
+                                {
+                                    sqlsts = "N";
+                                }
+                                tableName = dr["lvl1_program_text"].ToString().ToUpper().Substring(dr["lvl1_program_text"].ToString().ToUpper().IndexOf("FROM") + 4);
+                                if (tableName.Contains(","))
+                                {
+                                    cntStsComma = true;
+                                    cntStsCommaWhere = true;
+                                    if (tableName.Contains(")"))
+                                    {
+                                        cntStsFrom = true;
+                                        cntStsCommaWhere = false;
+                                    }
+                                    foreach (string tblname in tableName.Split(','))
+                                    {
+                                        if (tblname.Contains(" "))
+                                        {
+                                            TblNames.Add(tblname.Split(' ')[1]);
+                                        }
+                                        else
+                                        {
+                                            TblNames.Add(tblname);
+                                        }
+                                    }
+
+
+                                }
+                                else
+                                {
+                                    if (tableName.Contains(" "))
+                                    {
+                                        tableName = tableName.Split(' ')[1];
+                                    }
+                                }
+
+                            }
+                            else if (dr["lvl1_program_text"].ToString().ToUpper().Contains("JOIN"))
+                            {
+                                if (!dr["lvl1_program_text"].ToString().ToUpper().Contains("SELECT"))
+                                {
+                                    tableName = dr["lvl1_program_text"].ToString().ToUpper().Substring(dr["lvl1_program_text"].ToString().ToUpper().IndexOf("JOIN") + 4);
+                                    if (tableName.Contains(" "))
+                                    {
+                                        tableName = tableName.Split(' ')[1];
+                                    }
+                                    sqlsts = "N";
+                                }
+                                else
+                                {
+                                    tableName = null;
+                                    sqlsts = "Y";
+                                }
+
+                            }
+                            else if (dr["lvl1_program_text"].ToString().ToUpper().Contains("INSERT INTO"))
+                            {
+                                if (!dr["lvl1_program_text"].ToString().ToUpper().Contains("SELECT"))
+                                {
+                                    tableName = dr["lvl1_program_text"].ToString().ToUpper().Substring(dr["lvl1_program_text"].ToString().ToUpper().IndexOf("INSERT INTO") + 10);
+                                    if (tableName.Contains(" "))
+                                    {
+                                        tableName = tableName.Split(' ')[1];
+                                    }
+                                    sqlsts = "N";
+                                }
+                                else
+                                {
+                                    tableName = null;
+                                    sqlsts = "Y";
+                                }
+                            }
+                            else if (dr["lvl1_program_text"].ToString().ToUpper().Contains("CREATE"))
+                            {
+                                if (dr["lvl1_program_text"].ToString().ToUpper().Contains("VOLATILE"))
+                                {
+                                    sqltype = "V";
+                                }
+                                tableName = dr["lvl1_program_text"].ToString().ToUpper().Substring(dr["lvl1_program_text"].ToString().ToUpper().IndexOf("CREATE VOLATILE TABLE") + 21);
+                                if (tableName.Contains(" "))
+                                {
+                                    tableName = tableName.Split(' ')[1];
+                                }
+                                sqlsts = "N";
+                            }
+                            else if (dr["lvl1_program_text"].ToString().ToUpper().Contains("UPDATE"))
+                            {
+                                tableName = dr["lvl1_program_text"].ToString().ToUpper().Substring(dr["lvl1_program_text"].ToString().ToUpper().IndexOf("UPDATE") + 6);
+                                if (tableName.Contains(" "))
+                                {
+                                    tableName = tableName.Split(' ')[1];
+                                }
+                                sqlsts = "N";
+                            }
+                            else if (dr["lvl1_program_text"].ToString().ToUpper().Contains("DELETE"))
+                            {
+                                if (!dr["lvl1_program_text"].ToString().ToUpper().Contains("FROM"))
+                                {
+                                    tableName = dr["lvl1_program_text"].ToString().ToUpper().Substring(dr["lvl1_program_text"].ToString().ToUpper().IndexOf("DELETE") + 6);
+                                    if (tableName.Contains(" "))
+                                    {
+                                        tableName = tableName.Split(' ')[1];
+                                    }
+                                    sqlsts = "N";
+                                }
+
+                            }
+                            else
+                            {
+                                if (dr["lvl1_program_text"].ToString().ToUpper().Contains("WHERE"))
+                                {
+                                    cntStsCommaWhere = false;
+
+                                }
+                                if (cntStsFrom == false)
+                                {
+                                    if (cntStsComma)
+                                    {
+                                        tableName = dr["lvl1_program_text"].ToString().ToUpper().TrimStart();
+                                        if (tableName.Contains(" "))
+                                        {
+                                            tableName = tableName.Split(' ')[0];
+                                        }
+                                        sqlsts = "N";
+                                        cntStsComma = false;
+                                        cntStsFrom = false;
+                                    }
+                                    else
+                                    {
+                                        if (cntStsCommaWhere)
+                                        {
+                                            tableName = dr["lvl1_program_text"].ToString().ToUpper().TrimStart();
+                                            if (tableName.Contains(" "))
+                                            {
+                                                tableName = tableName.Split(' ')[0];
+                                            }
+                                            sqlsts = "N";
+                                        }
+                                        else
+                                        {
+
+                                            cntStsFrom = false;
+                                            tableName = null;
+                                        }
+                                    }
+                                }
+                                else
+                                {
+                                    cntStsFrom = false;
+                                    tableName = null;
+                                }
+
+                            }
+                            if (TblNames.Count != 0)
+                            {
+                                foreach (string strtbl in TblNames)
+                                {
+                                    if (strtbl != null && strtbl.Trim() != "")
+                                    {
+                                        if (count == Convert.ToInt32(dr["sql_no"].ToString()))
+                                        {
+                                            cnt1 += 1;
+                                        }
+                                        else
+                                        {
+                                            cnt1 = 1;
+                                            count = Convert.ToInt32(dr["sql_no"].ToString());
+                                        }
+                                    }
+                                    SqlCommand cmd2 = new SqlCommand("SP_InsertQueryTbl", con);
+                                    cmd2.CommandType = CommandType.StoredProcedure;
+                                    cmd2.Parameters.AddWithValue("@business_process", dr["lvl1_business_process"].ToString().Trim());
+                                    cmd2.Parameters.AddWithValue("@program_name", dr["lvl1_program_name"].ToString().Trim());
+                                    cmd2.Parameters.AddWithValue("@sql_no", dr["sql_no"].ToString());
+                                    cmd2.Parameters.AddWithValue("@qs_tbl_name", strtbl);
+                                    cmd2.Parameters.AddWithValue("@sub_query_sts", sqlsts);
+                                    cmd2.Parameters.AddWithValue("@qs_tbl_no", cnt1);
+                                    cmd2.Parameters.AddWithValue("@qs_tbl_type", sqltype);
+                                    int cnt = cmd2.ExecuteNonQuery();
+                                }
+                            }
+                            else
+                            {
+                                if (tableName != null && tableName.Trim() != "")
+                                {
+                                    if (count == Convert.ToInt32(dr["sql_no"].ToString()))
+                                    {
+                                        cnt1 += 1;
+                                    }
+                                    else
+                                    {
+                                        cnt1 = 1;
+                                        count = Convert.ToInt32(dr["sql_no"].ToString());
+                                    }
+                                    SqlCommand cmd2 = new SqlCommand("SP_InsertQueryTbl", con);
+                                    cmd2.CommandType = CommandType.StoredProcedure;
+                                    cmd2.Parameters.AddWithValue("@business_process", dr["lvl1_business_process"].ToString().Trim());
+                                    cmd2.Parameters.AddWithValue("@program_name", dr["lvl1_program_name"].ToString().Trim());
+                                    cmd2.Parameters.AddWithValue("@sql_no", dr["sql_no"].ToString());
+                                    cmd2.Parameters.AddWithValue("@qs_tbl_name", tableName);
+                                    cmd2.Parameters.AddWithValue("@sub_query_sts", sqlsts);
+                                    cmd2.Parameters.AddWithValue("@qs_tbl_no", cnt1);
+                                    cmd2.Parameters.AddWithValue("@qs_tbl_type", sqltype);
+                                    int cnt = cmd2.ExecuteNonQuery();
+                                }
+                            }
+                        }
+                        catch (Exception ex)
+                        {
+                        }
+
+                    }
+                }
+            }
+
+            catch (Exception ex)
+            {
+            }
+            finally
+            {
+                if (con.State == ConnectionState.Open)
+                {
+                    con.Close();
+                }
+
+            }
+        }
+        public static string TextFollowing(string searchTxt, string value)
+        {
+            if (!string.IsNullOrEmpty(searchTxt) && !string.IsNullOrEmpty(value))
+            {
+                int i = searchTxt.IndexOf(value);
+                if (-1 < i)
+                {
+                    int j = i + value.Length;
+                    if (!(j > searchTxt.Length))
+                        return searchTxt.Substring(j);
+                }
+            }
+            return null;
+        }
+
+        private void AddLevel2(string businesss_process, string program_name)
+        {
+            try
+            {
+                con = obj.Connect();
+                SqlCommand cmd = new SqlCommand("SP_SelectLevel1", con);
+                cmd.CommandType = CommandType.StoredProcedure;
+                cmd.Parameters.AddWithValue("@business_process", businesss_process);
+                cmd.Parameters.AddWithValue("@program_name", program_name);
+                SqlDataAdapter adp = new SqlDataAdapter(cmd);
+                DataSet ds = new DataSet();
+                adp.Fill(ds);
+
+                foreach (DataTable dt in ds.Tables)
+                {
+                    int cnt1 = 0;
+                    foreach (DataRow dr in dt.Rows)
+                    {
+                        try
+                        {
+                            SqlCommand cmd2 = new SqlCommand("SP_Selectlevel1SqlGrp", con);
+                            cmd2.CommandType = CommandType.StoredProcedure;
+                            cmd2.Parameters.AddWithValue("@business_process", DropDownListBusProc.SelectedValue);
+                            cmd2.Parameters.AddWithValue("@program_name", DropDownListProg.SelectedValue);
+                            cmd2.Parameters.AddWithValue("@sqlno", dr["sql_no"].ToString());
+                            SqlDataAdapter adp2 = new SqlDataAdapter(cmd2);
+                            DataSet ds3 = new DataSet();
+                            adp2.Fill(ds3);
+
+                            foreach (DataTable dt2 in ds3.Tables)
+                            {
+                                List<string> programtexts = new List<string>();
+                                string SelectSegment = "";
+                                foreach (DataRow dr23 in dt2.Rows)
+                                {
+
+                                    programtexts.Add(dr23["lvl1_program_text"].ToString().ToUpper()); //DATA LIST
+                                }
+                                if (cnt1 != (Convert.ToInt32(dr["sql_no"].ToString())))
+                                {
+                                    cnt1 = (Convert.ToInt32(dr["sql_no"].ToString()));
+                                    string finalstr = string.Join("~ ", programtexts);
+                                    if (finalstr.StartsWith("SELECT") && finalstr.EndsWith(";"))
+                                    {
+                                        if (!finalstr.Contains("FROM"))
+                                        {
+                                            SelectSegment = finalstr.Replace("~", "").ToString().Trim(';') + " FROM DUAL;";
+                                        }
+                                        else
+                                        {
+                                            SelectSegment = finalstr.Replace("~", "");
+                                        }
+                                        SqlCommand cmd1 = new SqlCommand("SP_Insertlevel2", con);
+                                        cmd1.CommandType = CommandType.StoredProcedure;
+                                        cmd1.Parameters.AddWithValue("@business_process", dr["lvl1_business_process"].ToString().Trim());
+                                        cmd1.Parameters.AddWithValue("@program_name", dr["lvl1_program_name"].ToString().Trim());
+                                        cmd1.Parameters.AddWithValue("@line_num", dr["lvl1_line_num"].ToString());
+                                        cmd1.Parameters.AddWithValue("@program_text", SelectSegment);
+                                        cmd1.Parameters.AddWithValue("@sql_fl", dr["sql_fl"].ToString());
+                                        cmd1.Parameters.AddWithValue("@sql_no", dr["sql_no"].ToString());
+                                        cmd1.Parameters.AddWithValue("@sql_type", dr["sql_type"].ToString());
+
+                                        int cnt = cmd1.ExecuteNonQuery();
+                                    }
+                                    else if (dr["sql_type"].ToString() == "ISELECT")
+                                    {
+                                        int startText = 0;
+                                        int endText = finalstr.ToString().ToUpper().IndexOf("SELECT") + 6;
+
+                                        SelectSegment = finalstr.ToString().ToUpper().Substring(startText, endText - startText);
+                                        string[] iSelectCheking = SelectSegment.Split('~');
+                                        foreach (string SelectSegment2 in iSelectCheking)
+                                        {
+                                            SqlCommand cmd1 = new SqlCommand("SP_Insertlevel2", con);
+                                            cmd1.CommandType = CommandType.StoredProcedure;
+                                            cmd1.Parameters.AddWithValue("@business_process", dr["lvl1_business_process"].ToString().Trim());
+                                            cmd1.Parameters.AddWithValue("@program_name", dr["lvl1_program_name"].ToString().Trim());
+                                            cmd1.Parameters.AddWithValue("@line_num", dr["lvl1_line_num"].ToString());
+                                            cmd1.Parameters.AddWithValue("@program_text", SelectSegment2);
+                                            cmd1.Parameters.AddWithValue("@sql_fl", dr["sql_fl"].ToString());
+                                            cmd1.Parameters.AddWithValue("@sql_no", dr["sql_no"].ToString());
+                                            cmd1.Parameters.AddWithValue("@sql_type", dr["sql_type"].ToString());
+
+                                            int cnt = cmd1.ExecuteNonQuery();
+                                        }
+
+                                        int startmerge = 0;
+
+                                        SqlCommand cmdCreateColmn = new SqlCommand("SP_CreateLevel2_cols", con);
+                                        cmdCreateColmn.CommandType = CommandType.StoredProcedure;
+                                        cmdCreateColmn.Parameters.AddWithValue("@business_process", dr["lvl1_business_process"].ToString().Trim());
+                                        cmdCreateColmn.Parameters.AddWithValue("@program_name", dr["lvl1_program_name"].ToString().Trim());
+                                        cmdCreateColmn.Parameters.AddWithValue("@sql_no", dr["sql_no"].ToString());
+                                        int cnt2 = cmdCreateColmn.ExecuteNonQuery();
+                                        if (finalstr.Contains("FROM"))
+                                        {
+                                            int calint = 0, calint2 = 0, calint3 = 0;
+                                            bool checkBrace = false;
+                                            bool Fl = false;
+                                            string ResPiceofString = "FROM";
+                                            while ((calint = finalstr.IndexOf(ResPiceofString, calint)) != -1)
+                                            {
+                                                ++calint;
+                                                while ((calint2 = finalstr.IndexOf("(", calint2)) != -1)
+                                                {
+                                                    ++calint2;
+                                                    while ((calint3 = finalstr.IndexOf(")", calint3)) != -1)
+                                                    {
+                                                        ++calint3;
+                                                        if ((calint > calint2) && (calint < calint3))
+                                                        {
+                                                            checkBrace = true;
+                                                            break;
+                                                        }
+                                                        else
+                                                        {
+                                                            startmerge = calint;
+                                                            Fl = true;
+                                                            break;
+                                                        }
+
+                                                    }
+                                                    if (checkBrace)
+                                                    {
+                                                        break;
+                                                    }
+                                                }
+                                                if (Fl)
+                                                {
+                                                    break;
+                                                }
+                                                startmerge = calint;
+                                            }
+                                            if (finalstr.Contains("GROUP BY"))
+                                            {
+                                                int clc = startmerge - 1;
+                                                int ged = finalstr.ToString().ToUpper().IndexOf("GROUP BY") + 8;
+                                                string qweq = finalstr.ToString().ToUpper().Substring(clc, ged - clc);
+                                                string[] fromSegments = qweq.Split('~');
+                                                foreach (string SelectSegment2 in fromSegments)
+                                                {
+                                                    SqlCommand cmd1 = new SqlCommand("SP_Insertlevel2", con);
+                                                    cmd1.CommandType = CommandType.StoredProcedure;
+                                                    cmd1.Parameters.AddWithValue("@business_process", dr["lvl1_business_process"].ToString().Trim());
+                                                    cmd1.Parameters.AddWithValue("@program_name", dr["lvl1_program_name"].ToString().Trim());
+                                                    cmd1.Parameters.AddWithValue("@line_num", dr["lvl1_line_num"].ToString());
+                                                    cmd1.Parameters.AddWithValue("@program_text", SelectSegment2);
+                                                    cmd1.Parameters.AddWithValue("@sql_fl", dr["sql_fl"].ToString());
+                                                    cmd1.Parameters.AddWithValue("@sql_no", dr["sql_no"].ToString());
+                                                    cmd1.Parameters.AddWithValue("@sql_type", dr["sql_type"].ToString());
+
+                                                    int cnt = cmd1.ExecuteNonQuery();
+                                                }
+                                                int tt = finalstr.ToString().ToUpper().IndexOf("GROUP BY") + 8;
+                                                int ttt = finalstr.ToString().ToUpper().IndexOf(";");
+                                                string groupbytext = finalstr.ToString().ToUpper().Substring(tt, ttt - tt);
+                                                if (groupbytext.Any(char.IsDigit))
+                                                {
+                                                    if (groupbytext.Contains("HAVING COUNT(*) > 1"))
+                                                    {
+                                                        groupbytext = groupbytext.Replace("HAVING COUNT(*) > 1", "");
+                                                    }
+
+                                                    SqlCommand cmdCreateColmn2 = new SqlCommand("SP_CreateLevel2_grp_cols", con);
+                                                    cmdCreateColmn2.CommandType = CommandType.StoredProcedure;
+                                                    cmdCreateColmn2.Parameters.AddWithValue("@business_process", dr["lvl1_business_process"].ToString().Trim());
+                                                    cmdCreateColmn2.Parameters.AddWithValue("@program_name", dr["lvl1_program_name"].ToString().Trim());
+                                                    cmdCreateColmn2.Parameters.AddWithValue("@sql_no", dr["sql_no"].ToString());
+                                                    cmdCreateColmn2.Parameters.AddWithValue("@lvl1_line_num", dr["lvl1_line_num"].ToString());
+                                                    cmdCreateColmn2.Parameters.AddWithValue("@groupbytext", groupbytext.Replace("~", ""));
+                                                    int cnt3 = cmdCreateColmn2.ExecuteNonQuery();
+
+                                                    SqlCommand cmd1 = new SqlCommand("SP_Insertlevel2", con);
+                                                    cmd1.CommandType = CommandType.StoredProcedure;
+                                                    cmd1.Parameters.AddWithValue("@business_process", dr["lvl1_business_process"].ToString().Trim());
+                                                    cmd1.Parameters.AddWithValue("@program_name", dr["lvl1_program_name"].ToString().Trim());
+                                                    cmd1.Parameters.AddWithValue("@line_num", dr["lvl1_line_num"].ToString());
+                                                    cmd1.Parameters.AddWithValue("@program_text", ";");
+                                                    cmd1.Parameters.AddWithValue("@sql_fl", dr["sql_fl"].ToString());
+                                                    cmd1.Parameters.AddWithValue("@sql_no", dr["sql_no"].ToString());
+                                                    cmd1.Parameters.AddWithValue("@sql_type", dr["sql_type"].ToString());
+
+                                                    int cnt = cmd1.ExecuteNonQuery();
+                                                }
+                                                else
+                                                {
+                                                    string[] groupwithoutnum = groupbytext.Split('~');
+                                                    foreach (string SelectSegment2 in groupwithoutnum)
+                                                    {
+                                                        SqlCommand cmd1 = new SqlCommand("SP_Insertlevel2", con);
+                                                        cmd1.CommandType = CommandType.StoredProcedure;
+                                                        cmd1.Parameters.AddWithValue("@business_process", dr["lvl1_business_process"].ToString().Trim());
+                                                        cmd1.Parameters.AddWithValue("@program_name", dr["lvl1_program_name"].ToString().Trim());
+                                                        cmd1.Parameters.AddWithValue("@line_num", dr["lvl1_line_num"].ToString());
+                                                        cmd1.Parameters.AddWithValue("@program_text", SelectSegment2);
+                                                        cmd1.Parameters.AddWithValue("@sql_fl", dr["sql_fl"].ToString());
+                                                        cmd1.Parameters.AddWithValue("@sql_no", dr["sql_no"].ToString());
+                                                        cmd1.Parameters.AddWithValue("@sql_type", dr["sql_type"].ToString());
+
+                                                        int cnt = cmd1.ExecuteNonQuery();
+                                                    }
+                                                }
+
+
+
+
+                                            }
+                                            else
+                                            {
+                                                int clc = startmerge - 1;
+                                                int ged = finalstr.ToString().ToUpper().IndexOf(";") + 1;
+                                                string qweq = finalstr.ToString().ToUpper().Substring(clc, ged - clc);
+                                                string[] fromSegments = qweq.Split('~');
+                                                foreach (string SelectSegment2 in fromSegments)
+                                                {
+                                                    SqlCommand cmd1 = new SqlCommand("SP_Insertlevel2", con);
+                                                    cmd1.CommandType = CommandType.StoredProcedure;
+                                                    cmd1.Parameters.AddWithValue("@business_process", dr["lvl1_business_process"].ToString().Trim());
+                                                    cmd1.Parameters.AddWithValue("@program_name", dr["lvl1_program_name"].ToString().Trim());
+                                                    cmd1.Parameters.AddWithValue("@line_num", dr["lvl1_line_num"].ToString());
+                                                    cmd1.Parameters.AddWithValue("@program_text", SelectSegment2);
+                                                    cmd1.Parameters.AddWithValue("@sql_fl", dr["sql_fl"].ToString());
+                                                    cmd1.Parameters.AddWithValue("@sql_no", dr["sql_no"].ToString());
+                                                    cmd1.Parameters.AddWithValue("@sql_type", dr["sql_type"].ToString());
+
+                                                    int cnt = cmd1.ExecuteNonQuery();
+                                                }
+                                            }
+
+                                        }
+                                    }
+                                    else if (dr["sql_type"].ToString() == "CREATE")
+                                    {
+                                        if (finalstr.ToString().ToUpper().Contains("VOLATILE"))
+                                        {
+                                            SelectSegment = Volatile(finalstr.ToString().ToUpper());
+                                            string[] iSelectCheking = SelectSegment.Split('~');
+                                            foreach (string SelectSegment2 in iSelectCheking)
+                                            {
+                                                SqlCommand cmd1 = new SqlCommand("SP_Insertlevel2", con);
+                                                cmd1.CommandType = CommandType.StoredProcedure;
+                                                cmd1.Parameters.AddWithValue("@business_process", dr["lvl1_business_process"].ToString().Trim());
+                                                cmd1.Parameters.AddWithValue("@program_name", dr["lvl1_program_name"].ToString().Trim());
+                                                cmd1.Parameters.AddWithValue("@line_num", dr["lvl1_line_num"].ToString());
+                                                cmd1.Parameters.AddWithValue("@program_text", SelectSegment2);
+                                                cmd1.Parameters.AddWithValue("@sql_fl", dr["sql_fl"].ToString());
+                                                cmd1.Parameters.AddWithValue("@sql_no", dr["sql_no"].ToString());
+                                                cmd1.Parameters.AddWithValue("@sql_type", dr["sql_type"].ToString());
+
+                                                int cnt = cmd1.ExecuteNonQuery();
+                                            }
+                                        }
+                                        else
+                                        {
+                                            string[] iSelectCheking = finalstr.Split('~');
+                                            foreach (string SelectSegment2 in iSelectCheking)
+                                            {
+                                                SqlCommand cmd1 = new SqlCommand("SP_Insertlevel2", con);
+                                                cmd1.CommandType = CommandType.StoredProcedure;
+                                                cmd1.Parameters.AddWithValue("@business_process", dr["lvl1_business_process"].ToString().Trim());
+                                                cmd1.Parameters.AddWithValue("@program_name", dr["lvl1_program_name"].ToString().Trim());
+                                                cmd1.Parameters.AddWithValue("@line_num", dr["lvl1_line_num"].ToString());
+                                                cmd1.Parameters.AddWithValue("@program_text", SelectSegment2);
+                                                cmd1.Parameters.AddWithValue("@sql_fl", dr["sql_fl"].ToString());
+                                                cmd1.Parameters.AddWithValue("@sql_no", dr["sql_no"].ToString());
+                                                cmd1.Parameters.AddWithValue("@sql_type", dr["sql_type"].ToString());
+
+                                                int cnt = cmd1.ExecuteNonQuery();
+                                            }
+                                        }
+                                    }
+                                    else if (dr["sql_type"].ToString() == "USELECT")
+                                    {
+                                        SelectSegment = MergeUpdate(finalstr.ToString().ToUpper());
+                                        string[] iSelectCheking = SelectSegment.Split('~');
+                                        foreach (string SelectSegment2 in iSelectCheking)
+                                        {
+                                            SqlCommand cmd1 = new SqlCommand("SP_Insertlevel2", con);
+                                            cmd1.CommandType = CommandType.StoredProcedure;
+                                            cmd1.Parameters.AddWithValue("@business_process", dr["lvl1_business_process"].ToString().Trim());
+                                            cmd1.Parameters.AddWithValue("@program_name", dr["lvl1_program_name"].ToString().Trim());
+                                            cmd1.Parameters.AddWithValue("@line_num", dr["lvl1_line_num"].ToString());
+                                            cmd1.Parameters.AddWithValue("@program_text", SelectSegment2);
+                                            cmd1.Parameters.AddWithValue("@sql_fl", dr["sql_fl"].ToString());
+                                            cmd1.Parameters.AddWithValue("@sql_no", dr["sql_no"].ToString());
+                                            cmd1.Parameters.AddWithValue("@sql_type", dr["sql_type"].ToString());
+
+                                            int cnt = cmd1.ExecuteNonQuery();
+                                        }
+                                    }
+                                    else
+                                    {
+                                        string[] iSelectCheking = finalstr.Split('~');
+                                        foreach (string SelectSegment2 in iSelectCheking)
+                                        {
+                                            SqlCommand cmd1 = new SqlCommand("SP_Insertlevel2", con);
+                                            cmd1.CommandType = CommandType.StoredProcedure;
+                                            cmd1.Parameters.AddWithValue("@business_process", dr["lvl1_business_process"].ToString().Trim());
+                                            cmd1.Parameters.AddWithValue("@program_name", dr["lvl1_program_name"].ToString().Trim());
+                                            cmd1.Parameters.AddWithValue("@line_num", dr["lvl1_line_num"].ToString());
+                                            cmd1.Parameters.AddWithValue("@program_text", SelectSegment2);
+                                            cmd1.Parameters.AddWithValue("@sql_fl", dr["sql_fl"].ToString());
+                                            cmd1.Parameters.AddWithValue("@sql_no", dr["sql_no"].ToString());
+                                            cmd1.Parameters.AddWithValue("@sql_type", dr["sql_type"].ToString());
+
+                                            int cnt = cmd1.ExecuteNonQuery();
+                                        }
+                                    }
+
+
+                                }
+                            }
+
+                        }
+                        catch (Exception ex)
+                        {
+                        }
+
+
+
+
+                    }
+                }
+
+                SqlCommand cmd22 = new SqlCommand("SP_ADD_VTL_PREFIX", con);
+                cmd22.CommandType = CommandType.StoredProcedure;
+                int cntt = cmd22.ExecuteNonQuery();
+                SqlCommand cmd3 = new SqlCommand("SP_Insertlevel_user", con);
+                cmd3.CommandType = CommandType.StoredProcedure;
+                cmd3.Parameters.AddWithValue("@business_process", DropDownListBusProc.SelectedValue);
+                cmd3.Parameters.AddWithValue("@program_name", DropDownListProg.SelectedValue);
+                int cntUser = cmd3.ExecuteNonQuery();
+            }
+
+            catch (Exception ex)
+            {
+            }
+            finally
+            {
+                if (con.State == ConnectionState.Open)
+                {
+                    con.Close();
+                }
+
+            }
+        }
+        public static string Volatile(string str)
+        {
+            string startText = ",";
+            string endText = "(";
+            int startIndex = str.ToString().ToUpper().IndexOf(startText);
+            int endIndex = str.ToString().ToUpper().IndexOf(endText);
+            string removetext = str.ToString().ToUpper().Substring(startIndex, endIndex - startIndex);
+            string text = str.Replace(removetext, "");
+            text = text.Replace("VOLATILE TABLE", "PRIVATE TEMPORARY TABLE");
+            text = text.Replace("INTEGER", "NUMBER");
+            text = text.Replace("NOT NULL", "");
+            text = text.Replace(" CHAR", " VARCHAR2");
+            text = text.Replace("PRESERVE ROWS", "PRESERVE DEFINITION");
+            if (text.Contains("ON COMMIT"))
+            {
+                int gee = 0;
+                if (text.Contains("PRIMARY INDEX"))
+                {
+                    if (text.Contains("UNIQUE"))
+                    {
+                        gee = text.ToString().ToUpper().IndexOf("UNIQUE PRIMARY INDEX");
+                    }
+                    else
+                    {
+                        gee = text.ToString().ToUpper().IndexOf("PRIMARY INDEX");
+                    }
+                    int geef = text.ToString().ToUpper().IndexOf("ON COMMIT");
+                    string piece = text.ToString().ToUpper().Substring(gee, geef - gee);
+                    if (piece != "")
+                    {
+                        text = text.Replace(piece, "");
+                    }
+                }
+            }
+            return text;
+        }
+        private string MergeUpdate(string InputQry)
+        {
+            string OupStr = "", TargetTbl = "", UsingTbl = "", OnRule = "", setpart;
+            TargetTbl = InputQry.Substring(7, InputQry.IndexOf("FROM") - 7);
+            UsingTbl = InputQry.Substring(InputQry.IndexOf("FROM") + 4, (InputQry.IndexOf("SET") - (InputQry.IndexOf("FROM") + 4)));
+            OnRule = InputQry.Substring((InputQry.IndexOf("WHERE", InputQry.IndexOf("SET"))) + 6, (InputQry.IndexOf(";") - ((InputQry.IndexOf("WHERE", InputQry.IndexOf("SET"))) + 6)));
+            setpart = InputQry.Substring((InputQry.IndexOf("SET") + 3), (InputQry.IndexOf("WHERE", InputQry.IndexOf("SET")) - (InputQry.IndexOf("SET") + 3)));
+            OupStr = "MERGE INTO " + TargetTbl + " USING " + UsingTbl + " ON ( " + OnRule + " ) " + "WHEN MATCHED THEN UPDATE SET " + setpart + " ;";
+
+            return OupStr;
+        }
+        private static bool checkParentheses(string str)
+        {
+            if (str.Length <= 1) return false;
+            int count = 0;
+            for (int i = 0; i < str.Length; i++)
+            {
+                switch (str[i])
+                {
+                    case '(':
+                        count++;
+                        break;
+                    case ')':
+                        count--;
+                        if (count < 0) return false;
+                        break;
+                }
+            }
+            return count == 0;
+        }
+
+        protected void DropDownListProg_SelectedIndexChanged(object sender, EventArgs e)
+        {
+            ChkCodeConvertSts();
+        }
+
+        private void ChkCodeConvertSts()
+        {
+            con = obj.Connect();
+            SqlCommand cmd = new SqlCommand("ChkCodeConvertSts", con);
+            cmd.CommandType = CommandType.StoredProcedure;
+            cmd.Parameters.AddWithValue("@business_process", DropDownListBusProc.SelectedValue);
+            cmd.Parameters.AddWithValue("@program_name", DropDownListProg.SelectedValue);
+            SqlDataAdapter adp = new SqlDataAdapter(cmd);
+            DataTable dt = new DataTable();
+            adp.Fill(dt);
+            if (dt.Rows.Count > 0)
+            {
+
+
+                string code_convert = dt.Rows[0]["lvl_status"].ToString();
+
+
+                if (code_convert == "4")
+                {
+                    Button1.Visible = false;
+                    divMsg.Visible = true;
+                }
+                else
+                {
+                    Button1.Visible = true;
+                    divMsg.Visible = false;
+                }
+            }
+            else
+            {
+                Button1.Visible = true;
+                divMsg.Visible = false;
+            }
+        }
+    }
+}

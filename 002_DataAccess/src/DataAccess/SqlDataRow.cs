@@ -1,0 +1,10 @@
+using System.Collections.Generic;
+using System.Web;
+
+namespace DataAccess
+{
+    public class SqlDataRow
+    {
+        public List<SqlDataCell> DataCells;
+    }
+}

@@ -1,0 +1,43 @@
+using System;
+
+namespace GenClassLibrary
+{
+    public class DateTimeConvert
+    {
+
+        public string ConvertDate(string dt)
+        {
+            string date = dt;
+            string[] sp = date.Split(new char[] { '-' });
+            DateTime t = new DateTime(Convert.ToInt32(sp[2]), Convert.ToInt32(sp[1]), Convert.ToInt32(sp[0]));
+            return string.Format("{0:MM-dd-yyyy}", t);
+
+        }
+
+        public DateTime ConvertDate3(string dt)
+        {
+            string date = dt;
+            string[] sp = date.Split(new char[] { '-' });
+            DateTime t = new DateTime(Convert.ToInt32(sp[2]), Convert.ToInt32(sp[1]), Convert.ToInt32(sp[0]));
+            return Convert.ToDateTime(string.Format("{0:MM-dd-yyyy}", t));
+
+        }
+
+        public DateTime ConvertDate1(string dt)
+        {
+            string date = dt;
+            string[] sp = date.Split(new char[] { '/' });
+            DateTime t = new DateTime(Convert.ToInt32(sp[2]), Convert.ToInt32(sp[1]), Convert.ToInt32(sp[0]));
+            return Convert.ToDateTime(string.Format("{0:MM/dd/yyyy}", t));
+        }
+
+        public DateTime ConvertDate2(string dt)
+        {
+            string date = dt;
+            string[] sp = date.Split(new char[] { '-' });
+            DateTime t = new DateTime(Convert.ToInt32(sp[2]), Convert.ToInt32(sp[1]), Convert.ToInt32(sp[0]));
+            return t;
+        }
+
+    }
+}
