@@ -165,6 +165,7 @@ namespace ConvertApp
                         AddLevel2(dr["lvl1_business_process"].ToString(), dr["lvl1_program_name"].ToString());
                     }
                 }
+                BindGrid();
             }
             catch (Exception ex)
             {
@@ -986,8 +987,8 @@ namespace ConvertApp
                         {
                             SqlCommand cmd2 = new SqlCommand("SP_Selectlevel1SqlGrp", con);
                             cmd2.CommandType = CommandType.StoredProcedure;
-                            cmd2.Parameters.AddWithValue("@business_process", DropDownListBusProc.SelectedValue);
-                            cmd2.Parameters.AddWithValue("@program_name", DropDownListProg.SelectedValue);
+                            cmd2.Parameters.AddWithValue("@business_process", businesss_process);
+                            cmd2.Parameters.AddWithValue("@program_name", program_name);
                             cmd2.Parameters.AddWithValue("@sqlno", dr["sql_no"].ToString());
                             SqlDataAdapter adp2 = new SqlDataAdapter(cmd2);
                             DataSet ds3 = new DataSet();
@@ -1380,6 +1381,7 @@ namespace ConvertApp
         protected void DropDownListProg_SelectedIndexChanged(object sender, EventArgs e)
         {
             ChkCodeConvertSts();
+            BindGrid();
         }
 
         private void ChkCodeConvertSts()
