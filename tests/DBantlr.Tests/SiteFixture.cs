@@ -12,14 +12,23 @@ namespace DBantlr.Tests
         public static readonly string Root = FindRoot();
         public const string Url = "http://127.0.0.1:8085/";
 
+        public static readonly string WebRoot = Path.Combine(Root, "001_DBantlr", "src", "DBantlr", "Convert");
+
+        // The probe page calls the libraries inside a real request; it and what it writes go after.
         public SiteFixture()
         {
+            File.Copy(Path.Combine(Root, "tests", "DBantlr.Tests", "LibraryProbe.aspx"), Path.Combine(WebRoot, "LibraryProbe.aspx"), true);
             Run("start.sh");
         }
 
         public void Dispose()
         {
             Run("start.sh stop");
+            File.Delete(Path.Combine(WebRoot, "LibraryProbe.aspx"));
+            foreach (string dir in new[] { "UploadFile", "Error" })
+            {
+                if (Directory.Exists(Path.Combine(WebRoot, dir))) Directory.Delete(Path.Combine(WebRoot, dir), true);
+            }
         }
 
         public static string Get(string path)

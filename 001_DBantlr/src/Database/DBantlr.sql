@@ -316,3 +316,87 @@ BEGIN
     WHERE business_process = @business_process AND (@program_name = '0' OR program_name = @program_name);
 END
 GO
+
+-- The procedures GenClassLibrary and DataAccess call by a fixed name. No seed rows: a caller's data is its own.
+CREATE TABLE system_parameters (
+    id INT IDENTITY(1,1) PRIMARY KEY,
+    parameter_name NVARCHAR(50) NOT NULL,
+    pname NVARCHAR(200) NOT NULL,
+    pvalue NVARCHAR(200) NOT NULL,
+    parent_parameter_name NVARCHAR(50),
+    parent_value NVARCHAR(200))
+GO
+CREATE TABLE location_types (int_loc_type_id INT NOT NULL, vchr_loc_type NVARCHAR(100) NOT NULL)
+GO
+CREATE TABLE app_forms (
+    int_app_formid INT NOT NULL,
+    int_application_id INT,
+    int_loc_type_id INT,
+    vchr_app_type NVARCHAR(50),
+    vchr_app_formtitle NVARCHAR(200),
+    vchr_app_form_desc NVARCHAR(MAX),
+    vchr_app_form_type NVARCHAR(50),
+    int_req_min_pages INT,
+    int_req_max_pages INT)
+GO
+CREATE TABLE login_trans (
+    int_userid INT NOT NULL,
+    vchr_loginstarttime DATETIME,
+    vchr_logouttime DATETIME,
+    vchr_logouttype NVARCHAR(100),
+    vchr_action NVARCHAR(100))
+GO
+CREATE TABLE temp_activity (SessionID NVARCHAR(50) NOT NULL, Activity NVARCHAR(50) NOT NULL)
+GO
+-- A '-Select-' row first, then the parameter's values (under the given parent when one is given).
+CREATE PROCEDURE sp_setup_selectsystemparameter @ParameterName VARCHAR(50) = NULL, @ParentParameterName VARCHAR(50) = NULL,
+    @ParentValue VARCHAR(50) = NULL
+AS
+BEGIN
+    SELECT pname, pvalue FROM (SELECT 0 AS id, '-Select-' AS pname, '0' AS pvalue
+        UNION ALL SELECT id, pname, pvalue FROM system_parameters WHERE parameter_name = @ParameterName
+            AND (@ParentParameterName IS NULL OR (parent_parameter_name = @ParentParameterName AND parent_value = @ParentValue))) x
+    ORDER BY id;
+END
+GO
+CREATE PROCEDURE SetupParameter @param NVARCHAR(50)
+AS
+BEGIN
+    SELECT pname AS Name, pvalue AS Id FROM system_parameters WHERE parameter_name = @param ORDER BY id;
+END
+GO
+CREATE PROCEDURE SP_SelectLocationType_ForConfig
+AS
+BEGIN
+    SELECT vchr_loc_type, int_loc_type_id FROM location_types ORDER BY int_loc_type_id;
+END
+GO
+CREATE PROCEDURE SP_SelectForm @int_application_id INT
+AS
+BEGIN
+    SELECT vchr_app_formtitle AS Name, int_app_formid AS Id FROM app_forms WHERE int_application_id = @int_application_id ORDER BY int_app_formid;
+END
+GO
+CREATE PROCEDURE SP_GetAllConfig @loctypeid INT, @apptyp NVARCHAR(50), @type NVARCHAR(50)
+AS
+BEGIN
+    SELECT int_app_formid, vchr_app_formtitle, vchr_app_form_desc, vchr_app_form_type, int_req_min_pages, int_req_max_pages
+    FROM app_forms WHERE int_loc_type_id = @loctypeid AND vchr_app_type = @apptyp AND vchr_app_form_type = @type
+    ORDER BY int_app_formid;
+END
+GO
+CREATE PROCEDURE sp_adm_logintrans @int_userid INT, @vchr_loginstarttime DATETIME, @vchr_logouttime DATETIME,
+    @vchr_logouttype VARCHAR(100), @action VARCHAR(100), @Flag INT OUTPUT
+AS
+BEGIN
+    INSERT INTO login_trans (int_userid, vchr_loginstarttime, vchr_logouttime, vchr_logouttype, vchr_action)
+        VALUES (@int_userid, @vchr_loginstarttime, @vchr_logouttime, @vchr_logouttype, @action);
+    SET @Flag = 1;
+END
+GO
+CREATE PROCEDURE Delete_TempActivity @SessionID VARCHAR(50), @Activity VARCHAR(50)
+AS
+BEGIN
+    DELETE FROM temp_activity WHERE SessionID = @SessionID AND Activity = @Activity;
+END
+GO
