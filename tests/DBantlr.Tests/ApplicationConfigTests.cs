@@ -9,8 +9,6 @@ namespace DBantlr.Tests
     [Collection("site")]
     public class ApplicationConfigTests
     {
-        static string Items(ListControl list) => string.Join(",", list.Items.Cast<ListItem>().Select(i => i.Text + "=" + i.Value));
-
         [Fact]
         public void BindersAndTheFormConfigurationReadTheApplicationsSetup()
         {
@@ -28,10 +26,10 @@ namespace DBantlr.Tests
             config.BindDropdownAppForm(forms, 7);
             DataTable urbanMain = config.SelectApplicationconfig(config, 1, "N", "Main").Tables[0];
 
-            Assert.Equal("New=N,Renewal=R", Items(types));
-            Assert.Equal("New=N,Renewal=R", Items(appTypes));
-            Assert.Equal("Urban=1,Rural=2", Items(locations));
-            Assert.Equal("Form A=10,Form B=11", Items(forms));
+            Assert.Equal("New=N,Renewal=R", CallerData.Items(types));
+            Assert.Equal("New=N,Renewal=R", CallerData.Items(appTypes));
+            Assert.Equal("Urban=1,Rural=2", CallerData.Items(locations));
+            Assert.Equal("Form A=10,Form B=11", CallerData.Items(forms));
             Assert.Single(urbanMain.Rows);
             Assert.Equal(new object[] { 10, "Form A", "first", "Main", 1, 3 }, urbanMain.Rows[0].ItemArray);
         }

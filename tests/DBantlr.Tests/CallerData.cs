@@ -1,5 +1,7 @@
 using System.Configuration;
 using System.Data.SqlClient;
+using System.Linq;
+using System.Web.UI.WebControls;
 
 namespace DBantlr.Tests
 {
@@ -39,6 +41,9 @@ namespace DBantlr.Tests
                     AS BEGIN SET @returncode = (SELECT COUNT(*) FROM lib_log WHERE pvalue = @pvalue); END");
             }
         }
+
+        // A list control's items as Text=Value, comma-separated.
+        public static string Items(ListControl list) => string.Join(",", list.Items.Cast<ListItem>().Select(i => i.Text + "=" + i.Value));
 
         public static void Exec(string sql)
         {

@@ -28,8 +28,6 @@ namespace DBantlr.Tests
             return list;
         }
 
-        static string Items(ListControl list) => string.Join(",", list.Items.Cast<ListItem>().Select(i => i.Text + "=" + i.Value));
-
         [Fact]
         public void ListControlsBindFromAProceduresNameAndValueColumns()
         {
@@ -44,9 +42,9 @@ namespace DBantlr.Tests
             DataAccessUtility.BindDataListWithConditionViaProcedure("lib_list", null, dataList);
             DataAccessUtility.BindRepeaterWithConditionViaProcedure("lib_list", null, repeater);
 
-            Assert.Equal("Red=r,Green=g,Blue=b", Items(ddl));
-            Assert.Equal("Red=r,Green=g,Blue=b", Items(ddl2));
-            Assert.Equal("Red=r,Green=g,Blue=b", Items(checks));
+            Assert.Equal("Red=r,Green=g,Blue=b", CallerData.Items(ddl));
+            Assert.Equal("Red=r,Green=g,Blue=b", CallerData.Items(ddl2));
+            Assert.Equal("Red=r,Green=g,Blue=b", CallerData.Items(checks));
             Assert.Equal(3, ((DataSet)dataList.DataSource).Tables[0].Rows.Count);
             Assert.Equal(3, ((DataSet)repeater.DataSource).Tables[0].Rows.Count);
         }
@@ -64,11 +62,11 @@ namespace DBantlr.Tests
             DataAccessUtility.BindCheckBoxListWithConditionViaProcedureParam("lib_list_fields", Fields(""), checks);
             DataAccessUtility.BindListBoxWithConditionViaProcedure("lib_list_fields", Fields(""), box);
 
-            Assert.Equal("Red=r,Green=g,Blue=b", Items(plain));
-            Assert.Equal("Red!=r,Green!=g,Blue!=b", Items(aliased));
-            Assert.Equal("Red!=r,Green!=g,Blue!=b", Items(viaAlias));
-            Assert.Equal("Red=r,Green=g,Blue=b", Items(checks));
-            Assert.Equal("Red=r,Green=g,Blue=b", Items(box));
+            Assert.Equal("Red=r,Green=g,Blue=b", CallerData.Items(plain));
+            Assert.Equal("Red!=r,Green!=g,Blue!=b", CallerData.Items(aliased));
+            Assert.Equal("Red!=r,Green!=g,Blue!=b", CallerData.Items(viaAlias));
+            Assert.Equal("Red=r,Green=g,Blue=b", CallerData.Items(checks));
+            Assert.Equal("Red=r,Green=g,Blue=b", CallerData.Items(box));
         }
 
         [Fact]
@@ -84,10 +82,10 @@ namespace DBantlr.Tests
             DataAccessUtility.BindCheckBoxListWithConditionViaProcedureSETUP("City", allChecks);
             DataAccessUtility.BindCheckBoxListWithConditionViaProcedureSETUP("City", "State", "GA", parentChecks);
 
-            Assert.Equal("-Select-=0,Pune=PN,Mumbai=MB,Goa=GA", Items(all));
-            Assert.Equal("-Select-=0,Pune=PN,Mumbai=MB", Items(underParent));
-            Assert.Equal("Pune=PN,Mumbai=MB,Goa=GA", Items(allChecks));
-            Assert.Equal("Goa=GA", Items(parentChecks));
+            Assert.Equal("-Select-=0,Pune=PN,Mumbai=MB,Goa=GA", CallerData.Items(all));
+            Assert.Equal("-Select-=0,Pune=PN,Mumbai=MB", CallerData.Items(underParent));
+            Assert.Equal("Pune=PN,Mumbai=MB,Goa=GA", CallerData.Items(allChecks));
+            Assert.Equal("Goa=GA", CallerData.Items(parentChecks));
         }
 
         [Fact]

@@ -20,8 +20,6 @@ namespace DBantlr.Tests
             CallerData.Create();
         }
 
-        static string Items(ListControl list) => string.Join(",", list.Items.Cast<ListItem>().Select(i => i.Text + "=" + i.Value));
-
         class TracedException : Exception
         {
             readonly string trace;
@@ -53,8 +51,8 @@ namespace DBantlr.Tests
             Assert.Equal(3, obj.Returndata("SELECT pname, pvalue FROM lib_items", con).Rows.Count);
             obj.Filldropdown("SELECT pname, pvalue FROM lib_items ORDER BY id", byQuery);
             obj.Filldropdown(blue, byCommand);
-            Assert.Equal("[Select]=0,Red=r,Green=g,Blue=b", Items(byQuery));
-            Assert.Equal("[Select]=0,Blue=b", Items(byCommand));
+            Assert.Equal("[Select]=0,Red=r,Green=g,Blue=b", CallerData.Items(byQuery));
+            Assert.Equal("[Select]=0,Blue=b", CallerData.Items(byCommand));
             Assert.Equal("Green", obj.GetData_byParam(green, con).Rows[0]["pname"]);
             Assert.Equal(1, obj.GetData_byParam_pr(proc, con).Rows[0]["amount"]);
             obj.executecommand_byParam(insert, con);
