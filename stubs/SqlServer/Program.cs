@@ -40,7 +40,8 @@ namespace SqlServer
         public int Length;
         public byte Scale;
         public byte[] Raw;
-        public bool Plp => Length == 0xFFFF && (Type == 0xE7 || Type == 0xA7 || Type == 0xEF || Type == 0xAF || Type == 0xA5 || Type == 0xAD);
+        public bool Sized => Type == 0xE7 || Type == 0xA7 || Type == 0xEF || Type == 0xAF || Type == 0xA5 || Type == 0xAD;
+        public bool Plp => Length == 0xFFFF && Sized;
     }
 
     class Session
@@ -125,7 +126,8 @@ namespace SqlServer
         {
             const int size = 4096 - 8;
             byte id = 1;
-            for (int offset = 0; offset < payload.Length || offset == 0; offset += size)
+            int offset = 0;
+            do
             {
                 int length = Math.Min(size, payload.Length - offset);
                 bool last = offset + size >= payload.Length;
@@ -138,8 +140,8 @@ namespace SqlServer
                 packet[6] = id++;
                 Array.Copy(payload, offset, packet, 8, length);
                 stream.Write(packet, 0, packet.Length);
-                if (last) break;
-            }
+                offset += size;
+            } while (offset < payload.Length);
         }
 
         void PreLogin(BinaryWriter w)
@@ -400,7 +402,7 @@ namespace SqlServer
                 pos += 4;
                 return Decode(t, bytes.ToArray());
             }
-            if (t.Type == 0xE7 || t.Type == 0xA7 || t.Type == 0xEF || t.Type == 0xAF || t.Type == 0xA5 || t.Type == 0xAD)
+            if (t.Sized)
             {
                 int length = ReadUInt16();
                 if (length == 0xFFFF) return null;
