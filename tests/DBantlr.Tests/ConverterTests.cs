@@ -70,15 +70,17 @@ DELETE FROM STORES;
         }
 
         [Fact]
-        public void BatchUploadStoresSelAsSelectInTheLogicalGroup()
+        public void BatchUploadStoresSelAsSelectInTheLogicalGroupAndBlanksAMultiLineComment()
         {
             Browser page = new Browser().Open("BatchUpload");
             Assert.Equal(new[] { "Busp1" }, page.Options("DropDownListlogicalgrp"));
 
-            page.Post(new Dictionary<string, string> { { "btnUpload", "Upload" } }, "batch.sql", "-- Script Name: BATCH_SEL\nSEL REGION FROM SALES;\n");
+            page.Post(new Dictionary<string, string> { { "btnUpload", "Upload" } }, "batch.sql", "-- Script Name: BATCH_SEL\n/* items\n   nightly */\nSEL REGION FROM SALES;\n");
 
             Assert.Contains("1 files have been converted successfully.", page.Text);
-            Assert.StartsWith("2 | SELECT REGION FROM SALES; |", page.Grid()[1]);
+            List<string> grid = page.Grid();
+            Assert.DoesNotContain(grid, row => row.Contains("items") || row.Contains("nightly"));
+            Assert.StartsWith("4 | SELECT REGION FROM SALES; |", grid[3]);
         }
 
         [Fact]

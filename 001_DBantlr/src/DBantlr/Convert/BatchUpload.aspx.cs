@@ -203,7 +203,7 @@ namespace ConvertApp
                                 if (stringresult.Contains("/*"))
                                 {
                                     stringresult = stringresult.Substring(0, stringresult.IndexOf("/*"));
-                                    if (stringresult.Contains("*/"))
+                                    if (!regex.Replace(row["program_text"].ToString(), "").Contains("*/"))
                                     {
                                         commentStart = true;
                                     }
