@@ -202,8 +202,7 @@ namespace ConvertApp
                             {
                                 if (stringresult.Contains("/*"))
                                 {
-                                    stringresult = stringresult.Substring(0, stringresult.IndexOf("/*"));
-                                    if (!regex.Replace(row["program_text"].ToString(), "").Contains("*/"))
+                                    if (!stringresult.Contains("*/"))
                                     {
                                         commentStart = true;
                                     }
@@ -211,6 +210,7 @@ namespace ConvertApp
                                     {
                                         commentStart = false;
                                     }
+                                    stringresult = stringresult.Substring(0, stringresult.IndexOf("/*"));
 
                                 }
                                 if (commentStart)
