@@ -1,3 +1,4 @@
+using System;
 using System.Collections.Generic;
 using System.Linq;
 using Xunit;
@@ -75,12 +76,36 @@ DELETE FROM STORES;
             Browser page = new Browser().Open("BatchUpload");
             Assert.Equal(new[] { "Busp1" }, page.Options("DropDownListlogicalgrp"));
 
-            page.Post(new Dictionary<string, string> { { "btnUpload", "Upload" } }, "batch.sql", "-- Script Name: BATCH_SEL\n/* items\n   nightly */\nSEL REGION FROM SALES;\n");
+            page.Post(new Dictionary<string, string> { { "btnUpload", "Upload" } },
+                "batch.sql", "-- Script Name: BATCH_SEL\n/* items\n   nightly */\nSEL REGION FROM SALES;\nSEL 7 /* seven\n   done */ ;\nSEL /* x */ 8;\n",
+                "unnamed.sql", "-- no script name here\nSEL 9;\n");
 
-            Assert.Contains("1 files have been converted successfully.", page.Text);
-            List<string> grid = page.Grid();
+            Assert.Contains("2 files have been converted successfully.", page.Text);
+            List<string> grid = page.Post(new Dictionary<string, string> { { "DropDownListProg", "BATCH_SEL" }, { "Button1", "Show" } }).Grid();
             Assert.DoesNotContain(grid, row => row.Contains("items") || row.Contains("nightly"));
             Assert.StartsWith("4 | SELECT REGION FROM SALES; |", grid[3]);
+            Assert.StartsWith("5 | SELECT 7 |", grid[4]);
+            Assert.StartsWith("7 | SELECT  8; |", grid[6]);
+        }
+
+        [Fact]
+        public void UploadBlanksOnlyWhatAClosedCommentCovers()
+        {
+            List<string> grid = Upload("commented.sql", "-- Script Name: COMMENTED\n/* header */\nSELECT 1;\nSELECT 2 /* two\n   more */ ;\nSELECT /* three */ 3;\n").Grid();
+
+            Assert.Equal(new[] { "1 |  | 0 | ", "2 |  | 0 | ", "3 | SELECT 1; | 1 | SELECT", "4 | SELECT 2 | 2 | SELECT", "5 | ; | 2 | SELECT", "6 | SELECT  3; | 3 | SELECT" }, grid);
+        }
+
+        [Fact]
+        public void UploadSplitsColumnsOutsideBracketsAndNamesAPlainTable()
+        {
+            Upload("split.sql", "-- Script Name: SPLIT\nCREATE TABLE T1\n( A INTEGER, B INTEGER );\nINSERT INTO T1\nSELECT SUBSTR(NAME, 1, 2) AS A, AMT AS B\nFROM SALES;\n");
+
+            List<string> level2 = Level2("SPLIT").Grid();
+            Assert.Contains("SPLIT | 2 | SUBSTR(NAME, 1, 2) AS A,", level2);
+            Assert.Contains("SPLIT | 2 | AMT AS B", level2);
+            Assert.Equal("T1", CallerData.Scalar("SELECT qs_tbl_name FROM query_tbl WHERE program_name = 'SPLIT' AND sql_no = 1"));
+            Assert.Equal("A", CallerData.Scalar("SELECT alias_name FROM query_seq WHERE program_name = 'SPLIT' AND sql_no = 2 AND qs_col_no = 1"));
         }
 
         [Fact]
@@ -103,6 +128,20 @@ DELETE FROM STORES;
             page = Level2("LOAD_SALES");
             Assert.DoesNotContain("name=\"Button1\"", page.Html);
             Assert.Contains("This program is already converted.", page.Text);
+        }
+
+        [Fact]
+        public void ConvertingNamesEachTableOnceAndShowsAStatementItCannotRead()
+        {
+            Upload("tables.sql", "-- Script Name: TABLES\nCREATE TABLE T1\n( A INTEGER );\nINSERT INTO T1\nSELECT S.A\nFROM SALES S,\n  STORES T\nWHERE S.ID = T.ID;\n");
+            Upload("Other/merge.sql", "-- Script Name: NO_WHERE\nUPDATE T1\nFROM T2\nSET A = 1;\n");
+
+            Level2("TABLES").Click("Button1", "Convert");
+            Exception error = Assert.ThrowsAny<Exception>(() => new Browser().Open("ConvertLevel2").Choose("DropDownListBusProc", "Other").Choose("DropDownListProg", "NO_WHERE").Click("Button1", "Convert"));
+
+            Assert.Equal("T1", CallerData.Scalar("SELECT qs_tbl_name FROM query_tbl WHERE program_name = 'TABLES' AND sql_no = 1"));
+            Assert.Equal(0, CallerData.Scalar("SELECT COUNT(*) FROM query_tbl WHERE program_name = 'TABLES' AND qs_tbl_name = ''"));
+            Assert.Contains("ArgumentOutOfRangeException", error.Message);
         }
 
         [Fact]
@@ -135,6 +174,7 @@ DELETE FROM STORES;
             page.Post(new Dictionary<string, string> { { "btnUpload", "Upload" } }, "", "");
 
             Assert.DoesNotContain("converted successfully", page.Text);
+            Assert.Contains("Invalid path", page.Text);
             Assert.Equal(before, new Browser().Open("Default.aspx").Options("DropDownListBusProc"));
         }
     }

@@ -60,7 +60,7 @@ namespace ConvertApp
             }
             finally
             {
-                if (con.State == ConnectionState.Open)
+                if (con != null && con.State == ConnectionState.Open)
                 {
                     con.Close();
                 }
@@ -101,7 +101,7 @@ namespace ConvertApp
             }
             finally
             {
-                if (con.State == ConnectionState.Open)
+                if (con != null && con.State == ConnectionState.Open)
                 {
                     con.Close();
                 }
@@ -136,10 +136,19 @@ namespace ConvertApp
             {
                 throw ex;
             }
+            finally
+            {
+                if (con != null && con.State == ConnectionState.Open)
+                {
+                    con.Close();
+                }
+
+            }
         }
 
         protected void Button1_Click(object sender, EventArgs e)
         {
+            SqlConnection con = null; //this conversion's own connection: AddColumn, AddTables, AddLevel2 and BindGrid open and close the field
             try
             {
                 con = obj.Connect();
@@ -173,7 +182,7 @@ namespace ConvertApp
             }
             finally
             {
-                if (con.State == ConnectionState.Open)
+                if (con != null && con.State == ConnectionState.Open)
                 {
                     con.Close();
                 }
@@ -482,7 +491,7 @@ namespace ConvertApp
                                         break;
                                 }
 
-                                for (int i = 0; i < lstopenbrace.Count; i++)
+                                for (int i = 0; i < Math.Min(lstopenbrace.Count, lstclosebrace.Count); i++)
                                 {
                                     string forSelect = mainString.ToString().ToUpper().Substring(lstopenbrace[i], lstclosebrace[i] - lstopenbrace[i]);
                                     if (forSelect.Contains(','))
@@ -670,7 +679,7 @@ namespace ConvertApp
                         }
                         catch (Exception ex)
                         {
-
+                            throw ex;
                         }
                     }
                 }
@@ -678,11 +687,11 @@ namespace ConvertApp
 
             catch (Exception ex)
             {
-
+                throw ex;
             }
             finally
             {
-                if (con.State == ConnectionState.Open)
+                if (con != null && con.State == ConnectionState.Open)
                 {
                     con.Close();
                 }
@@ -801,7 +810,7 @@ namespace ConvertApp
                                 {
                                     sqltype = "V";
                                 }
-                                tableName = dr["lvl1_program_text"].ToString().ToUpper().Substring(dr["lvl1_program_text"].ToString().ToUpper().IndexOf("CREATE VOLATILE TABLE") + 21);
+                                tableName = dr["lvl1_program_text"].ToString().ToUpper().Substring(dr["lvl1_program_text"].ToString().ToUpper().IndexOf("TABLE") + 5);
                                 if (tableName.Contains(" "))
                                 {
                                     tableName = tableName.Split(' ')[1];
@@ -891,17 +900,17 @@ namespace ConvertApp
                                             cnt1 = 1;
                                             count = Convert.ToInt32(dr["sql_no"].ToString());
                                         }
+                                        SqlCommand cmd2 = new SqlCommand("SP_InsertQueryTbl", con);
+                                        cmd2.CommandType = CommandType.StoredProcedure;
+                                        cmd2.Parameters.AddWithValue("@business_process", dr["lvl1_business_process"].ToString().Trim());
+                                        cmd2.Parameters.AddWithValue("@program_name", dr["lvl1_program_name"].ToString().Trim());
+                                        cmd2.Parameters.AddWithValue("@sql_no", dr["sql_no"].ToString());
+                                        cmd2.Parameters.AddWithValue("@qs_tbl_name", strtbl);
+                                        cmd2.Parameters.AddWithValue("@sub_query_sts", sqlsts);
+                                        cmd2.Parameters.AddWithValue("@qs_tbl_no", cnt1);
+                                        cmd2.Parameters.AddWithValue("@qs_tbl_type", sqltype);
+                                        int cnt = cmd2.ExecuteNonQuery();
                                     }
-                                    SqlCommand cmd2 = new SqlCommand("SP_InsertQueryTbl", con);
-                                    cmd2.CommandType = CommandType.StoredProcedure;
-                                    cmd2.Parameters.AddWithValue("@business_process", dr["lvl1_business_process"].ToString().Trim());
-                                    cmd2.Parameters.AddWithValue("@program_name", dr["lvl1_program_name"].ToString().Trim());
-                                    cmd2.Parameters.AddWithValue("@sql_no", dr["sql_no"].ToString());
-                                    cmd2.Parameters.AddWithValue("@qs_tbl_name", strtbl);
-                                    cmd2.Parameters.AddWithValue("@sub_query_sts", sqlsts);
-                                    cmd2.Parameters.AddWithValue("@qs_tbl_no", cnt1);
-                                    cmd2.Parameters.AddWithValue("@qs_tbl_type", sqltype);
-                                    int cnt = cmd2.ExecuteNonQuery();
                                 }
                             }
                             else
@@ -932,6 +941,7 @@ namespace ConvertApp
                         }
                         catch (Exception ex)
                         {
+                            throw ex;
                         }
 
                     }
@@ -940,10 +950,11 @@ namespace ConvertApp
 
             catch (Exception ex)
             {
+                throw ex;
             }
             finally
             {
-                if (con.State == ConnectionState.Open)
+                if (con != null && con.State == ConnectionState.Open)
                 {
                     con.Close();
                 }
@@ -1281,6 +1292,7 @@ namespace ConvertApp
                         }
                         catch (Exception ex)
                         {
+                            throw ex;
                         }
 
 
@@ -1301,10 +1313,11 @@ namespace ConvertApp
 
             catch (Exception ex)
             {
+                throw ex;
             }
             finally
             {
-                if (con.State == ConnectionState.Open)
+                if (con != null && con.State == ConnectionState.Open)
                 {
                     con.Close();
                 }
@@ -1394,6 +1407,7 @@ namespace ConvertApp
             SqlDataAdapter adp = new SqlDataAdapter(cmd);
             DataTable dt = new DataTable();
             adp.Fill(dt);
+            con.Close();
             if (dt.Rows.Count > 0)
             {
 

@@ -30,6 +30,7 @@ namespace ConvertApp
         }
         protected void Browse_Click(object sender, EventArgs e)
         {
+            SqlConnection con = null; //this upload's own connection: the Bind methods open and close the field
             try
             {
 
@@ -75,11 +76,12 @@ namespace ConvertApp
                     string sqlType = "";// To identify type of sql running
                     string lvl1prgtxt = "";
                     bool sqlmatch = false;
+                    scirptname = "";
 
                     StreamReader csvreader = new StreamReader(HP.InputStream);
                     while ((line = csvreader.ReadLine()) != null)
                     {
-                        if (line.Contains("Script Name") || line.Contains("Script name") || line.Contains("SCRIPT NAME") || line.Contains("script name"))
+                        if ((line.Contains("Script Name") || line.Contains("Script name") || line.Contains("SCRIPT NAME") || line.Contains("script name")) && line.Contains(":"))
                         {
                             scirptname = line.Split(':')[1];
                             break;
@@ -207,12 +209,11 @@ namespace ConvertApp
                             {
                                 if (strprogtxt.Contains("/*"))
                                 {
-                                    strprogtxt = strprogtxt.Substring(0, strprogtxt.IndexOf("/*"));
-                                    
-                                    status = true;
+                                    status = !strprogtxt.Contains("*/");
+                                    strprogtxt = strprogtxt.Substring(0, strprogtxt.IndexOf("/*")) + (status ? "" : strprogtxt.Substring(strprogtxt.IndexOf("*/") + 2));
                                 }
                                 
-                                if(status)
+                                else if(status)
                                 {
                                     if (strprogtxt.Contains("*/"))
                                     {
@@ -505,11 +506,30 @@ namespace ConvertApp
                                 }
 
 
+                                if (Strsubstr5 == subqry2)
+                                {
+                                    subqry1 = subqry1 + subqry2 + joinstr;
+                                }
+                                else
+                                {
+                                    subqry1 = subqry1 + subqry2 + Strsubstr5 + joinstr;
+
+                                }
+
+
+
+                                
+                                if (subqry1=="")
+                                {
+                                    subqry1 = substr;
+                                }
+
+
                                 List<int> openBracket = new List<int>();
                                 List<int> closeBracket = new List<int>();
 
                                 var openCnt = 1;
-                                char[] charArray = substr.ToUpper().ToCharArray();
+                                char[] charArray = subqry1.ToUpper().ToCharArray();
                                 for (int i = 0; i < charArray.Length; i++)
                                 {
                                     if (charArray[i] == '(')
@@ -531,9 +551,9 @@ namespace ConvertApp
 
 
 
-                                for (int i = 0; i < (openBracket.Count); i++)
+                                for (int i = 0; i < Math.Min(openBracket.Count, closeBracket.Count); i++)
                                 {
-                                    string fromData = substr.ToString().ToUpper().Substring(openBracket[i], closeBracket[i] - openBracket[i]);
+                                    string fromData = subqry1.ToString().ToUpper().Substring(openBracket[i], closeBracket[i] - openBracket[i]);
 
                                     if (fromData.Contains(','))
                                     {
@@ -546,25 +566,6 @@ namespace ConvertApp
                                 subqry1 = subqry1.Replace("'0000000000',1,10", "'0000000000'~1~10");
 
 
-                                if (Strsubstr5 == subqry2)
-                                {
-                                    subqry1 = subqry1 + subqry2 + joinstr;
-                                }
-                                else
-                                {
-                                    subqry1 = subqry1 + subqry2 + Strsubstr5 + joinstr;
-
-                                }
-
-
-
-                                
-                                if (subqry1=="")
-                                {
-                                    subqry1 = substr;
-                                }
-
-
 
                                 foreach (var col in subqry1.Split(','))
                                 {
@@ -575,7 +576,7 @@ namespace ConvertApp
                                     cmdInsertTbl.Parameters.AddWithValue("@sql_no", dr_seq["sql_no"].ToString());
                                     cmdInsertTbl.Parameters.AddWithValue("@col_name", col);
                                     string aliastxt = TextFollowing(col, "END ");
-                                    if (aliastxt == "")
+                                    if (string.IsNullOrEmpty(aliastxt))
                                     {
                                         aliastxt = TextFollowing(col, "AS ");
                                     }
@@ -864,7 +865,7 @@ namespace ConvertApp
                                 {
                                     qs_tbl_type = "V";
                                 }
-                                tbname = dr["lvl1_program_text"].ToString().ToUpper().Substring(dr["lvl1_program_text"].ToString().ToUpper().IndexOf("CREATE VOLATILE TABLE") + 21);
+                                tbname = dr["lvl1_program_text"].ToString().ToUpper().Substring(dr["lvl1_program_text"].ToString().ToUpper().IndexOf("TABLE") + 5);
                                 if (tbname.Contains(" "))
                                 {
                                     tbname = tbname.Split(' ')[1];
@@ -1285,11 +1286,11 @@ namespace ConvertApp
             }
             catch (Exception ex)
             {
-
+                lblSuccess.Text = ex.Message;
             }
             finally
             {
-                if (con.State == ConnectionState.Open)
+                if (con != null && con.State == ConnectionState.Open)
                 {
                     con.Close();
                 }
@@ -1324,10 +1325,11 @@ namespace ConvertApp
             }
             catch (Exception ex)
             {
+                throw ex;
             }
             finally
             {
-                if (con.State == ConnectionState.Open)
+                if (con != null && con.State == ConnectionState.Open)
                 {
                     con.Close();
                 }
@@ -1363,7 +1365,7 @@ namespace ConvertApp
             }
             finally
             {
-                if (con.State == ConnectionState.Open)
+                if (con != null && con.State == ConnectionState.Open)
                 {
                     con.Close();
                 }
@@ -1404,6 +1406,13 @@ namespace ConvertApp
             catch (Exception ex)
             {
                 throw ex;
+            }
+            finally
+            {
+                if (con != null && con.State == ConnectionState.Open)
+                {
+                    con.Close();
+                }
             }
         }
 

@@ -32,6 +32,7 @@ namespace ConvertApp
         }
         protected void Browse_Click(object sender, EventArgs e)
         {
+            SqlConnection con = null; //this upload's own connection: the Bind methods open and close the field
             try
             {
                 con = obj.Connect();
@@ -59,13 +60,14 @@ namespace ConvertApp
                     string strprogramtext = "";
                     var found = false;
                     var insertTable = false;
+                    strprogname = "";
                     StreamReader file1 = new StreamReader(file.InputStream);
 
                     //-------------- 1. code to check script name for a program.
                     while ((line = file1.ReadLine()) != null)
                     {
 
-                        if (line.Contains("Script Name") || line.Contains("Script name") || line.Contains("SCRIPT NAME") || line.Contains("script name"))
+                        if ((line.Contains("Script Name") || line.Contains("Script name") || line.Contains("SCRIPT NAME") || line.Contains("script name")) && line.Contains(":"))
                         {
                             strprogname = line.Split(':')[1];
                             break;
@@ -210,10 +212,10 @@ namespace ConvertApp
                                     {
                                         commentStart = false;
                                     }
-                                    stringresult = stringresult.Substring(0, stringresult.IndexOf("/*"));
+                                    stringresult = stringresult.Substring(0, stringresult.IndexOf("/*")) + (commentStart ? "" : stringresult.Substring(stringresult.IndexOf("*/") + 2));
 
                                 }
-                                if (commentStart)
+                                else if (commentStart)
                                 {
                                     if (stringresult.Contains("*/"))
                                     {
@@ -260,12 +262,13 @@ namespace ConvertApp
                 BindGrid();
                 lblSuccess.Text = String.Format("{0} files have been converted successfully.", FileUpload1.PostedFiles.Count);
             }
-            catch (Exception)
+            catch (Exception ex)
             {
+                lblSuccess.Text = ex.Message;
             }
             finally
             {
-                if (con.State == System.Data.ConnectionState.Open)
+                if (con != null && con.State == System.Data.ConnectionState.Open)
                 {
                     con.Close();
                 }
@@ -297,12 +300,13 @@ namespace ConvertApp
                     DropDownListBusProc.Items.Insert(0, new ListItem("-Select-", "0"));
                 }
             }
-            catch (Exception)
+            catch (Exception ex)
             {
+                throw ex;
             }
             finally
             {
-                if (con.State == System.Data.ConnectionState.Open)
+                if (con != null && con.State == System.Data.ConnectionState.Open)
                 {
                     con.Close();
                 }
@@ -338,7 +342,7 @@ namespace ConvertApp
             }
             finally
             {
-                if (con.State == System.Data.ConnectionState.Open)
+                if (con != null && con.State == System.Data.ConnectionState.Open)
                 {
                     con.Close();
                 }
@@ -375,6 +379,13 @@ namespace ConvertApp
             catch (Exception ex)
             {
                 throw ex;
+            }
+            finally
+            {
+                if (con != null && con.State == System.Data.ConnectionState.Open)
+                {
+                    con.Close();
+                }
             }
         }
 
@@ -425,12 +436,13 @@ namespace ConvertApp
 
                 }
             }
-            catch (Exception)
+            catch (Exception ex)
             {
+                throw ex;
             }
             finally
             {
-                if (con.State == System.Data.ConnectionState.Open)
+                if (con != null && con.State == System.Data.ConnectionState.Open)
                 {
                     con.Close();
                 }
