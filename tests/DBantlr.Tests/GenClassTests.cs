@@ -1,6 +1,7 @@
 using System;
 using System.Data;
 using System.Data.SqlClient;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Web.UI.WebControls;
@@ -27,11 +28,29 @@ namespace DBantlr.Tests
             public override string StackTrace => trace;
         }
 
+        static void ConnectWithoutAConnectionString()
+        {
+            new GenClass().Connect();
+        }
+
         [Fact]
         public void ConnectOpensTheConfiguredDatabase()
         {
             Assert.Equal(ConnectionState.Open, obj.Connect().State);
             Assert.Equal(ConnectionState.Open, new Connection().Connect().State);
+
+            string config = Path.GetTempFileName();
+            File.WriteAllText(config, "<configuration />");
+            AppDomain unset = AppDomain.CreateDomain("unset", null, new AppDomainSetup { ApplicationBase = AppDomain.CurrentDomain.BaseDirectory, ConfigurationFile = config });
+            try
+            {
+                Assert.Throws<NullReferenceException>(() => unset.DoCallBack(ConnectWithoutAConnectionString));
+            }
+            finally
+            {
+                AppDomain.Unload(unset);
+                File.Delete(config);
+            }
         }
 
         [Fact]
@@ -57,6 +76,7 @@ namespace DBantlr.Tests
             Assert.Equal(1, obj.GetData_byParam_pr(proc, con).Rows[0]["amount"]);
             obj.executecommand_byParam(insert, con);
             Assert.Equal("h1", CallerData.Scalar("SELECT pname FROM lib_log WHERE pvalue = 'helper'"));
+            Assert.ThrowsAny<SqlException>(() => obj.executecommand_byParam(new SqlCommand("INSERT INTO no_table (pname) VALUES ('h2')"), con));
         }
 
         [Fact]
@@ -76,11 +96,23 @@ namespace DBantlr.Tests
             DateTime christmas = new DateTime(2020, 12, 25);
 
             Assert.Equal(christmas, obj.dateformat("25/12/2020"));
-            Assert.Equal(DateTime.MinValue, new GenClass().dateformat("2020-12-25"));
+            Assert.Equal(DateTime.MinValue, obj.dateformat("2020-12-25"));
             Assert.Equal("12-25-2020", convert.ConvertDate("25-12-2020"));
             Assert.Equal(christmas, convert.ConvertDate1("25/12/2020"));
             Assert.Equal(christmas, convert.ConvertDate2("25-12-2020"));
             Assert.Equal(christmas, convert.ConvertDate3("25-12-2020"));
+
+            CultureInfo culture = CultureInfo.CurrentCulture;
+            CultureInfo.CurrentCulture = new CultureInfo("de-DE");
+            try
+            {
+                Assert.Equal(christmas, convert.ConvertDate1("25/12/2020"));
+                Assert.Equal(christmas, convert.ConvertDate3("25-12-2020"));
+            }
+            finally
+            {
+                CultureInfo.CurrentCulture = culture;
+            }
         }
 
         [Fact]
@@ -102,13 +134,14 @@ namespace DBantlr.Tests
             SmtpListener smtp = new SmtpListener(2526);
 
             string to = obj.getEmailId();
-            bool sent = obj.SendMail(to, "", "Level 2 done", "<p>LOAD_SALES</p>");
+            bool sent = obj.SendMail(to, "c@example.com", "Level 2 done", "<p>LOAD_SALES</p>");
 
             Assert.Equal("a@example.com,b@example.com", to);
             Assert.True(sent);
             string transcript = smtp.Transcript.Result;
             Assert.Contains("MAIL FROM:<admin@example.com>", transcript);
             Assert.Contains("RCPT TO:<b@example.com>", transcript);
+            Assert.Contains("RCPT TO:<c@example.com>", transcript);
             Assert.Contains("Subject: Level 2 done", transcript);
             Assert.False(obj.SendMail("not an address", "", "x", "y"));
         }

@@ -12,6 +12,7 @@ namespace DBantlr.Tests
     public class RequestTests
     {
         readonly HttpClient client = new HttpClient(new HttpClientHandler { AllowAutoRedirect = false, UseCookies = false });
+        HttpResponseMessage last;
 
         public RequestTests()
         {
@@ -22,7 +23,7 @@ namespace DBantlr.Tests
         {
             HttpRequestMessage request = new HttpRequestMessage(upload == null ? HttpMethod.Get : HttpMethod.Post, SiteFixture.Url + "LibraryProbe.aspx?" + query) { Content = upload };
             if (cookie != null) request.Headers.Add("Cookie", cookie);
-            HttpResponseMessage response = client.SendAsync(request).Result;
+            HttpResponseMessage response = last = client.SendAsync(request).Result;
             string body = response.Content.ReadAsStringAsync().Result;
             return response.StatusCode == HttpStatusCode.Found ? "302 " + response.Headers.Location : Regex.Match(body, @"^\[(.*?)\]", RegexOptions.Singleline).Groups[1].Value;
         }
@@ -48,12 +49,20 @@ namespace DBantlr.Tests
             Assert.Equal("dXNlcjo0Mj8%3d user:42? True True", Probe("call=encode&text=user%3a42%3f"));
         }
 
+        void CookieExpired()
+        {
+            Assert.Contains(last.Headers.GetValues("Set-Cookie"), cookie => cookie.StartsWith("EltaVan=;") && cookie.Contains("expires="));
+        }
+
         [Fact]
-        public void SessionResetsRedirectToTheLogoutAndLoginPages()
+        public void SessionResetsRedirectToTheLogoutAndLoginPagesAndExpireTheCookie()
         {
             Assert.Equal("302 /Contents/logout.aspx", Probe("call=sessionreset"));
+            CookieExpired();
             Assert.Equal("302 /Contents/logout.aspx?opt=timeout", Probe("call=sessionreset-opt&opt=timeout%20"));
+            CookieExpired();
             Assert.Equal("302 /Contents/Login.aspx", Probe("call=connection-sessionreset"));
+            CookieExpired();
         }
 
         [Fact]

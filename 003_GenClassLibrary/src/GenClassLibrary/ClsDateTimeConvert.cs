@@ -19,7 +19,7 @@ namespace GenClassLibrary
             string date = dt;
             string[] sp = date.Split(new char[] { '-' });
             DateTime t = new DateTime(Convert.ToInt32(sp[2]), Convert.ToInt32(sp[1]), Convert.ToInt32(sp[0]));
-            return Convert.ToDateTime(string.Format("{0:MM-dd-yyyy}", t));
+            return Convert.ToDateTime(string.Format("{0:MM-dd-yyyy}", t), System.Globalization.CultureInfo.InvariantCulture);
 
         }
 
@@ -28,7 +28,7 @@ namespace GenClassLibrary
             string date = dt;
             string[] sp = date.Split(new char[] { '/' });
             DateTime t = new DateTime(Convert.ToInt32(sp[2]), Convert.ToInt32(sp[1]), Convert.ToInt32(sp[0]));
-            return Convert.ToDateTime(string.Format("{0:MM/dd/yyyy}", t));
+            return Convert.ToDateTime(string.Format(System.Globalization.CultureInfo.InvariantCulture, "{0:MM/dd/yyyy}", t), System.Globalization.CultureInfo.InvariantCulture);
         }
 
         public DateTime ConvertDate2(string dt)

@@ -38,6 +38,7 @@ namespace GenClassLibrary
             catch (Exception ex)
             {
                 Conn = null;
+                throw;
             }
             return Conn;
 
@@ -224,7 +225,7 @@ namespace GenClassLibrary
                 System.Web.HttpContext.Current.Session.Abandon();
                 System.Web.HttpContext.Current.Response.Cookies.Add(new System.Web.HttpCookie("EltaVan", ""));
                 System.Web.HttpContext.Current.Response.Cookies["EltaVan"].HttpOnly = true;
-                System.Web.HttpContext.Current.Response.Cookies.Remove("EltaVan");
+                System.Web.HttpContext.Current.Response.Cookies["EltaVan"].Expires = DateTime.Now.AddDays(-1);
                 System.Web.HttpContext.Current.Response.Redirect("~/Contents/logout.aspx?opt="+ opt.Trim(), false);
             }
             catch (Exception ex) { }
@@ -238,7 +239,7 @@ namespace GenClassLibrary
                 System.Web.HttpContext.Current.Session.Abandon();
                 System.Web.HttpContext.Current.Response.Cookies.Add(new System.Web.HttpCookie("EltaVan", ""));
                 System.Web.HttpContext.Current.Response.Cookies["EltaVan"].HttpOnly = true;
-                System.Web.HttpContext.Current.Response.Cookies.Remove("EltaVan");
+                System.Web.HttpContext.Current.Response.Cookies["EltaVan"].Expires = DateTime.Now.AddDays(-1);
                 System.Web.HttpContext.Current.Response.Redirect("~/Contents/logout.aspx", false);
             }
             catch (Exception ex) { }
@@ -249,6 +250,7 @@ namespace GenClassLibrary
         public DateTime dateformat(string Date_to_convert)
         {
             try { 
+                strreturndate = null;
                 if (Date_to_convert != "")
                 {
                     var strtDateTime = DateTime.ParseExact(Date_to_convert, "dd/MM/yyyy", System.Globalization.CultureInfo.InvariantCulture, System.Globalization.DateTimeStyles.None);
@@ -429,7 +431,7 @@ namespace GenClassLibrary
             {
                 cmd.ExecuteNonQuery();
             }
-            catch (Exception ee) { }
+            catch (Exception ee) { throw; }
         }
 
         
@@ -482,7 +484,7 @@ namespace GenClassLibrary
                 int i = Convert.ToInt32(cmd.Parameters["@Flag"].Value);
 
             }
-            catch (Exception err) { }
+            catch (Exception err) { throw; }
             finally
             {
                 Conn.Close();
@@ -567,6 +569,13 @@ namespace GenClassLibrary
                 foreach (string str in split_data)
                 {
                     objMessage.To.Add(new MailAddress(str));
+                }
+                if (validateEmptyString(cc) == false)
+                {
+                    foreach (string str in cc.Split(new char[] { ',' }))
+                    {
+                        objMessage.CC.Add(new MailAddress(str));
+                    }
                 }
                 objMessage.Subject = subject;
                 objMessage.IsBodyHtml = true;

@@ -28,7 +28,7 @@ namespace GenClassLibrary
                 System.Web.HttpContext.Current.Session.Abandon();
                 System.Web.HttpContext.Current.Response.Cookies.Add(new System.Web.HttpCookie("EltaVan", ""));
                 System.Web.HttpContext.Current.Response.Cookies["EltaVan"].HttpOnly = true;
-                System.Web.HttpContext.Current.Response.Cookies.Remove("EltaVan");
+                System.Web.HttpContext.Current.Response.Cookies["EltaVan"].Expires = DateTime.Now.AddDays(-1);
                 System.Web.HttpContext.Current.Response.Redirect("~/Contents/Login.aspx", false);
             }
             catch (Exception ex) { }
@@ -47,7 +47,7 @@ namespace GenClassLibrary
                 cmd.ExecuteNonQuery();
 
             }
-            catch (Exception err) { }
+            catch (Exception err) { throw; }
             finally
             {
                 Conn.Close();
