@@ -197,7 +197,8 @@ namespace DBantlr.Tests
             Exception error = Assert.Throws<Exception>(() => DataAccessUtility.BindDropdownListViaProcedure("lib_missing", new DropDownList()));
             Assert.Contains("Could not find stored procedure 'lib_missing'.", error.Message);
             Assert.EndsWith(" Possibly due to failed database read.", error.Message);
-            Assert.Null(DataAccessUtility.SelectDataSetViaStoreProcedureParam("lib_missing", null));
+            Assert.EndsWith(" Possibly due to failed database read.", Assert.Throws<Exception>(() => DataAccessUtility.SelectDataSetViaStoreProcedureParam("lib_missing", null)).Message);
+            Assert.Contains("Could not find stored procedure 'lib_missing'.", Assert.Throws<Exception>(() => DataAccessUtility.SelectSingleValueViaStoreProcedure("lib_missing", new List<SqlParameter>())).Message);
         }
     }
 }

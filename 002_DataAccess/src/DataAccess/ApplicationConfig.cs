@@ -31,6 +31,7 @@ namespace DataAccess
                 catch (Exception err)
                 {
                     ds = null;
+                    throw;
                 }
             }
             finally
@@ -60,6 +61,7 @@ namespace DataAccess
                 catch (Exception err)
                 {
                     ds = null;
+                    throw;
                 }
             }
             finally
@@ -89,6 +91,7 @@ namespace DataAccess
                 catch (Exception err)
                 {
                     ds = null;
+                    throw;
                 }
             }
             finally
@@ -114,6 +117,7 @@ namespace DataAccess
             catch (Exception err)
             {
                 ds = null;
+                throw;
             }
             finally
             {
@@ -138,6 +142,7 @@ namespace DataAccess
                 catch (Exception err)
                 {
                     ds = null;
+                    throw;
                 }
             }
             finally

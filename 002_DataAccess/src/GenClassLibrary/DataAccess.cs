@@ -507,7 +507,7 @@ namespace  DataAccess
             }
             catch (Exception ex)
             {
-                return "0";
+                throw new Exception(ex.Message + " Possibly due to failed database read.");
             }
             finally
             {
@@ -545,7 +545,7 @@ namespace  DataAccess
             }
             catch (Exception ex)
             {
-                return null;
+                throw new Exception(ex.Message + " Possibly due to failed database read.");
             }
             finally
             {
@@ -584,7 +584,7 @@ namespace  DataAccess
             }
             catch (Exception ex)
             {
-                return null;
+                throw new Exception(ex.Message + " Possibly due to failed database read.");
             }
             finally
             {
@@ -632,7 +632,7 @@ namespace  DataAccess
             }
             catch (Exception ex)
             {
-                return 0;
+                throw new Exception(ex.Message + " Possibly due to failed database read.");
             }
             finally
             {
@@ -674,7 +674,7 @@ namespace  DataAccess
             }
             catch (Exception ex)
             {
-                return null;
+                throw new Exception(ex.Message + " Possibly due to failed database read.");
             }
             finally
             {
@@ -708,7 +708,7 @@ namespace  DataAccess
             }
             catch (Exception ex)
             {
-                return 0;
+                throw ex;
             }
             finally
             {
@@ -745,7 +745,7 @@ namespace  DataAccess
             }
             catch (Exception ex)
             {
-                return "0";
+                throw ex;
             }
             finally
             {
@@ -768,8 +768,9 @@ namespace  DataAccess
                 extract_code = sql_cmd.Parameters["@xx"].Value.ToString();
                 sql_cmd.Dispose();
             }
-            catch
+            catch (Exception ex)
             {
+                throw ex;
             }
             finally
             {
@@ -1440,7 +1441,7 @@ namespace  DataAccess
             }
             catch (Exception ex)
             {
-                return null;
+                throw new Exception(ex.Message + " Possibly due to failed database read.");
             }
             finally
             {
