@@ -97,10 +97,12 @@ DELETE FROM STORES;
         }
 
         [Fact]
-        public void UploadSplitsColumnsOutsideBracketsAndNamesAPlainTable()
+        public void UploadSplitsColumnsOutsideBracketsReadsUnclosedOnesAndNamesAPlainTable()
         {
-            Upload("split.sql", "-- Script Name: SPLIT\nCREATE TABLE T1\n( A INTEGER, B INTEGER );\nINSERT INTO T1\nSELECT SUBSTR(NAME, 1, 2) AS A, AMT AS B\nFROM SALES;\n");
+            Browser page = Upload("split.sql", "-- Script Name: SPLIT\nCREATE TABLE T1\n( A INTEGER, B INTEGER );\nINSERT INTO T1\nSELECT SUBSTR(NAME, 1, 2) AS A, AMT AS B\nFROM SALES;\n"
+                + "INSERT INTO T1\nSELECT A FROM (SELECT B FROM C JOIN D ON C.ID = D.ID) X;\n");
 
+            Assert.Contains("1 files have been converted successfully.", page.Text);
             List<string> level2 = Level2("SPLIT").Grid();
             Assert.Contains("SPLIT | 2 | SUBSTR(NAME, 1, 2) AS A,", level2);
             Assert.Contains("SPLIT | 2 | AMT AS B", level2);
@@ -131,9 +133,10 @@ DELETE FROM STORES;
         }
 
         [Fact]
-        public void ConvertingNamesEachTableOnceAndShowsAStatementItCannotRead()
+        public void ConvertingNamesEachTableOnceReadsUnclosedBracketsAndShowsAStatementItCannotRead()
         {
-            Upload("tables.sql", "-- Script Name: TABLES\nCREATE TABLE T1\n( A INTEGER );\nINSERT INTO T1\nSELECT S.A\nFROM SALES S,\n  STORES T\nWHERE S.ID = T.ID;\n");
+            Upload("tables.sql", "-- Script Name: TABLES\nCREATE TABLE T1\n( A INTEGER );\nINSERT INTO T1\nSELECT S.A\nFROM SALES S,\n  STORES T\nWHERE S.ID = T.ID;\n"
+                + "INSERT INTO T1\nSELECT A FROM (SELECT B FROM C JOIN D ON C.ID = D.ID) X;\n");
             Upload("Other/merge.sql", "-- Script Name: NO_WHERE\nUPDATE T1\nFROM T2\nSET A = 1;\n");
 
             Level2("TABLES").Click("Button1", "Convert");
