@@ -5,7 +5,7 @@
 set -euo pipefail
 root=$(cd "$(dirname "$0")" && pwd)
 run="$root/.run"
-web="$root/001_DBantlr/src/DBantlr/Convert"
+web="$root/src/ConvertApp"
 port=${PORT:-8085}
 
 stop() {
@@ -22,7 +22,7 @@ dotnet build -v q --nologo "$web/ConvertApp.csproj" > "$run/build.log" || { cat 
 
 if [ -d "$root/stubs/SqlServer" ]; then
     dotnet build -v q --nologo "$root/stubs/SqlServer/SqlServer.csproj" > "$run/build.log" || { cat "$run/build.log"; exit 1; }
-    dotnet "$root/stubs/SqlServer/bin/SqlServer.dll" 14330 "$root/001_DBantlr/src/Database/DBantlr.sql" > "$run/sqlserver.log" 2>&1 &
+    dotnet "$root/stubs/SqlServer/bin/SqlServer.dll" 14330 "$root/src/Database/DBantlr.sql" > "$run/sqlserver.log" 2>&1 &
     echo $! > "$run/sqlserver.pid"
     for _ in $(seq 100); do grep -q "ready" "$run/sqlserver.log" && break; sleep 0.2; done
     grep -q "ready" "$run/sqlserver.log" || { cat "$run/sqlserver.log"; exit 1; }

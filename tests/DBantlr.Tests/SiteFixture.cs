@@ -12,7 +12,7 @@ namespace DBantlr.Tests
         public static readonly string Root = FindRoot();
         public const string Url = "http://127.0.0.1:8085/";
 
-        public static readonly string WebRoot = Path.Combine(Root, "001_DBantlr", "src", "DBantlr", "Convert");
+        public static readonly string WebRoot = Path.Combine(Root, "src", "ConvertApp");
 
         // The probe page calls the libraries inside a real request; it and what it writes go after.
         public SiteFixture()
