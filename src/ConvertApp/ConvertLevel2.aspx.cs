@@ -190,14 +190,14 @@ namespace ConvertApp
             }
         }
 
-        private void AddColumn(string businesss_process, string program_name)
+        private void AddColumn(string business_process, string program_name)
         {
             try
             {
                 con = obj.Connect();
                 SqlCommand cmd = new SqlCommand("SP_SelectSqlToConvert", con);
                 cmd.CommandType = CommandType.StoredProcedure;
-                cmd.Parameters.AddWithValue("@business_process", businesss_process);
+                cmd.Parameters.AddWithValue("@business_process", business_process);
                 cmd.Parameters.AddWithValue("@program_name", program_name);
                 SqlDataAdapter adp = new SqlDataAdapter(cmd);
                 DataSet ds = new DataSet();
@@ -336,8 +336,8 @@ namespace ConvertApp
                                 string insertPart = "";
                                 string selectPart = "";
                                 string mainpart = "";
-                                string wherepart = "";
-                                string forbiddenWord4 = "";
+                                string beforeFrom = "";
+                                string beforeSemicolon = "";
                                 int counter = 0;
                                 int counter2 = 0;
                                 string startText = "SELECT";
@@ -350,13 +350,13 @@ namespace ConvertApp
                                     string SelectSegment = dr["lvl1_program_text"].ToString().ToUpper().Substring(startIndex, endIndex - startIndex);
                                     if (!SelectSegment.Contains("SELECT"))
                                     {
-                                        wherepart = SelectSegment;
+                                        beforeFrom = SelectSegment;
                                     }
-                                    int calint = 0;
-                                    string ResPiceofString = "FROM";
-                                    while ((calint = dr["lvl1_program_text"].ToString().ToUpper().IndexOf(ResPiceofString, calint)) != -1)
+                                    int fromIndex = 0;
+                                    string fromWord = "FROM";
+                                    while ((fromIndex = dr["lvl1_program_text"].ToString().ToUpper().IndexOf(fromWord, fromIndex)) != -1)
                                     {
-                                        calint += ResPiceofString.Length;
+                                        fromIndex += fromWord.Length;
                                         ++counter;
 
                                     }
@@ -374,20 +374,20 @@ namespace ConvertApp
                                             endText = "JOIN";
                                             int startIndex2 = dr["lvl1_program_text"].ToString().ToUpper().IndexOf(startText) + startText.Length;
                                             int endIndex2 = dr["lvl1_program_text"].ToString().ToUpper().IndexOf(endText);
-                                            int gcal = 0;
-                                            int gresindex = 0;
+                                            int searchIndex = 0;
+                                            int lastFromIndex = 0;
                                             mainString = dr["lvl1_program_text"].ToString().ToUpper().Substring(startIndex2, endIndex2 - startIndex2);
-                                            while ((gcal = mainString.IndexOf("FROM", gcal)) != -1)
+                                            while ((searchIndex = mainString.IndexOf("FROM", searchIndex)) != -1)
                                             {
-                                                if (gcal != -1)
+                                                if (searchIndex != -1)
                                                 {
-                                                    gresindex = gcal;
+                                                    lastFromIndex = searchIndex;
                                                 }
-                                                ++gcal;
+                                                ++searchIndex;
                                             }
-                                            if (gresindex != 0)
+                                            if (lastFromIndex != 0)
                                             {
-                                                insertPart = mainString.Remove(gresindex);
+                                                insertPart = mainString.Remove(lastFromIndex);
                                                 if (conFrom)
                                                 {
                                                     insertPart = insertPart.Replace("SELECT", ",");
@@ -404,11 +404,11 @@ namespace ConvertApp
                                             int startIndex2 = dr["lvl1_program_text"].ToString().ToUpper().IndexOf(startText) + startText.Length;
                                             int endIndex2 = dr["lvl1_program_text"].ToString().ToUpper().IndexOf(endText);
                                             selectPart = dr["lvl1_program_text"].ToString().ToUpper().Substring(startIndex2, endIndex2 - startIndex2);
-                                            int gcal = 0;
+                                            int searchIndex = 0;
 
-                                            while ((gcal = selectPart.ToString().ToUpper().IndexOf(ResPiceofString, gcal)) != -1)
+                                            while ((searchIndex = selectPart.ToString().ToUpper().IndexOf(fromWord, searchIndex)) != -1)
                                             {
-                                                gcal += ResPiceofString.Length;
+                                                searchIndex += fromWord.Length;
                                                 ++counter2;
                                             }
                                             int startIndex3 = dr["lvl1_program_text"].ToString().ToUpper().IndexOf(startText) + startText.Length;
@@ -448,7 +448,7 @@ namespace ConvertApp
                                     endText = ";";
                                     int startIndex2 = dr["lvl1_program_text"].ToString().ToUpper().IndexOf(startText) + startText.Length;
                                     int endIndex2 = dr["lvl1_program_text"].ToString().ToUpper().IndexOf(endText) + endText.Length;
-                                    forbiddenWord4 = dr["lvl1_program_text"].ToString().ToUpper().Substring(startIndex2, endIndex2 - startIndex2);
+                                    beforeSemicolon = dr["lvl1_program_text"].ToString().ToUpper().Substring(startIndex2, endIndex2 - startIndex2);
 
 
 
@@ -462,13 +462,13 @@ namespace ConvertApp
                                 {
                                     mainString += mainpart;
                                 }
-                                if (mainString != wherepart)
+                                if (mainString != beforeFrom)
                                 {
-                                    mainString += wherepart;
+                                    mainString += beforeFrom;
                                 }
-                                if (mainString != forbiddenWord4)
+                                if (mainString != beforeSemicolon)
                                 {
-                                    mainString += forbiddenWord4;
+                                    mainString += beforeSemicolon;
                                 }
 
                                 List<int> lstopenbrace = new List<int>();
@@ -699,14 +699,14 @@ namespace ConvertApp
             }
         }
 
-        private void AddTables(string businesss_process, string program_name)
+        private void AddTables(string business_process, string program_name)
         {
             try
             {
                 con = obj.Connect();
                 SqlCommand cmd = new SqlCommand("SP_SelectLevel1", con);
                 cmd.CommandType = CommandType.StoredProcedure;
-                cmd.Parameters.AddWithValue("@business_process", businesss_process);
+                cmd.Parameters.AddWithValue("@business_process", business_process);
                 cmd.Parameters.AddWithValue("@program_name", program_name);
                 SqlDataAdapter adp = new SqlDataAdapter(cmd);
                 DataSet ds = new DataSet();
@@ -725,7 +725,7 @@ namespace ConvertApp
                             List<string> TblNames = new List<string>();
                             string tableName = dr["lvl1_program_text"].ToString().ToUpper();
                             string sqlsts = "";
-                            string sqltype = "";
+                            string tableType = "";
                             if (dr["lvl1_program_text"].ToString().ToUpper().Contains("FROM"))
                             {
                                 if (dr["lvl1_program_text"].ToString().ToUpper().Contains("SELECT"))
@@ -808,7 +808,7 @@ namespace ConvertApp
                             {
                                 if (dr["lvl1_program_text"].ToString().ToUpper().Contains("VOLATILE"))
                                 {
-                                    sqltype = "V";
+                                    tableType = "V";
                                 }
                                 tableName = dr["lvl1_program_text"].ToString().ToUpper().Substring(dr["lvl1_program_text"].ToString().ToUpper().IndexOf("TABLE") + 5);
                                 if (tableName.Contains(" "))
@@ -908,7 +908,7 @@ namespace ConvertApp
                                         cmd2.Parameters.AddWithValue("@qs_tbl_name", strtbl);
                                         cmd2.Parameters.AddWithValue("@sub_query_sts", sqlsts);
                                         cmd2.Parameters.AddWithValue("@qs_tbl_no", cnt1);
-                                        cmd2.Parameters.AddWithValue("@qs_tbl_type", sqltype);
+                                        cmd2.Parameters.AddWithValue("@qs_tbl_type", tableType);
                                         int cnt = cmd2.ExecuteNonQuery();
                                     }
                                 }
@@ -934,7 +934,7 @@ namespace ConvertApp
                                     cmd2.Parameters.AddWithValue("@qs_tbl_name", tableName);
                                     cmd2.Parameters.AddWithValue("@sub_query_sts", sqlsts);
                                     cmd2.Parameters.AddWithValue("@qs_tbl_no", cnt1);
-                                    cmd2.Parameters.AddWithValue("@qs_tbl_type", sqltype);
+                                    cmd2.Parameters.AddWithValue("@qs_tbl_type", tableType);
                                     int cnt = cmd2.ExecuteNonQuery();
                                 }
                             }
@@ -976,14 +976,14 @@ namespace ConvertApp
             return null;
         }
 
-        private void AddLevel2(string businesss_process, string program_name)
+        private void AddLevel2(string business_process, string program_name)
         {
             try
             {
                 con = obj.Connect();
                 SqlCommand cmd = new SqlCommand("SP_SelectLevel1", con);
                 cmd.CommandType = CommandType.StoredProcedure;
-                cmd.Parameters.AddWithValue("@business_process", businesss_process);
+                cmd.Parameters.AddWithValue("@business_process", business_process);
                 cmd.Parameters.AddWithValue("@program_name", program_name);
                 SqlDataAdapter adp = new SqlDataAdapter(cmd);
                 DataSet ds = new DataSet();
@@ -998,7 +998,7 @@ namespace ConvertApp
                         {
                             SqlCommand cmd2 = new SqlCommand("SP_Selectlevel1SqlGrp", con);
                             cmd2.CommandType = CommandType.StoredProcedure;
-                            cmd2.Parameters.AddWithValue("@business_process", businesss_process);
+                            cmd2.Parameters.AddWithValue("@business_process", business_process);
                             cmd2.Parameters.AddWithValue("@program_name", program_name);
                             cmd2.Parameters.AddWithValue("@sqlno", dr["sql_no"].ToString());
                             SqlDataAdapter adp2 = new SqlDataAdapter(cmd2);
@@ -1009,10 +1009,10 @@ namespace ConvertApp
                             {
                                 List<string> programtexts = new List<string>();
                                 string SelectSegment = "";
-                                foreach (DataRow dr23 in dt2.Rows)
+                                foreach (DataRow dr1 in dt2.Rows)
                                 {
 
-                                    programtexts.Add(dr23["lvl1_program_text"].ToString().ToUpper()); //DATA LIST
+                                    programtexts.Add(dr1["lvl1_program_text"].ToString().ToUpper()); //DATA LIST
                                 }
                                 if (cnt1 != (Convert.ToInt32(dr["sql_no"].ToString())))
                                 {
@@ -1042,12 +1042,12 @@ namespace ConvertApp
                                     }
                                     else if (dr["sql_type"].ToString() == "ISELECT")
                                     {
-                                        int startText = 0;
-                                        int endText = finalstr.ToString().ToUpper().IndexOf("SELECT") + 6;
+                                        int startIndex = 0;
+                                        int endIndex = finalstr.ToString().ToUpper().IndexOf("SELECT") + 6;
 
-                                        SelectSegment = finalstr.ToString().ToUpper().Substring(startText, endText - startText);
-                                        string[] iSelectCheking = SelectSegment.Split('~');
-                                        foreach (string SelectSegment2 in iSelectCheking)
+                                        SelectSegment = finalstr.ToString().ToUpper().Substring(startIndex, endIndex - startIndex);
+                                        string[] segments = SelectSegment.Split('~');
+                                        foreach (string SelectSegment2 in segments)
                                         {
                                             SqlCommand cmd1 = new SqlCommand("SP_Insertlevel2", con);
                                             cmd1.CommandType = CommandType.StoredProcedure;
@@ -1062,7 +1062,7 @@ namespace ConvertApp
                                             int cnt = cmd1.ExecuteNonQuery();
                                         }
 
-                                        int startmerge = 0;
+                                        int fromPosition = 0;
 
                                         SqlCommand cmdCreateColmn = new SqlCommand("SP_CreateLevel2_cols", con);
                                         cmdCreateColmn.CommandType = CommandType.StoredProcedure;
@@ -1072,49 +1072,49 @@ namespace ConvertApp
                                         int cnt2 = cmdCreateColmn.ExecuteNonQuery();
                                         if (finalstr.Contains("FROM"))
                                         {
-                                            int calint = 0, calint2 = 0, calint3 = 0;
-                                            bool checkBrace = false;
-                                            bool Fl = false;
-                                            string ResPiceofString = "FROM";
-                                            while ((calint = finalstr.IndexOf(ResPiceofString, calint)) != -1)
+                                            int fromIndex = 0, openIndex = 0, closeIndex = 0;
+                                            bool fromInBrackets = false;
+                                            bool fromOutBrackets = false;
+                                            string fromWord = "FROM";
+                                            while ((fromIndex = finalstr.IndexOf(fromWord, fromIndex)) != -1)
                                             {
-                                                ++calint;
-                                                while ((calint2 = finalstr.IndexOf("(", calint2)) != -1)
+                                                ++fromIndex;
+                                                while ((openIndex = finalstr.IndexOf("(", openIndex)) != -1)
                                                 {
-                                                    ++calint2;
-                                                    while ((calint3 = finalstr.IndexOf(")", calint3)) != -1)
+                                                    ++openIndex;
+                                                    while ((closeIndex = finalstr.IndexOf(")", closeIndex)) != -1)
                                                     {
-                                                        ++calint3;
-                                                        if ((calint > calint2) && (calint < calint3))
+                                                        ++closeIndex;
+                                                        if ((fromIndex > openIndex) && (fromIndex < closeIndex))
                                                         {
-                                                            checkBrace = true;
+                                                            fromInBrackets = true;
                                                             break;
                                                         }
                                                         else
                                                         {
-                                                            startmerge = calint;
-                                                            Fl = true;
+                                                            fromPosition = fromIndex;
+                                                            fromOutBrackets = true;
                                                             break;
                                                         }
 
                                                     }
-                                                    if (checkBrace)
+                                                    if (fromInBrackets)
                                                     {
                                                         break;
                                                     }
                                                 }
-                                                if (Fl)
+                                                if (fromOutBrackets)
                                                 {
                                                     break;
                                                 }
-                                                startmerge = calint;
+                                                fromPosition = fromIndex;
                                             }
                                             if (finalstr.Contains("GROUP BY"))
                                             {
-                                                int clc = startmerge - 1;
-                                                int ged = finalstr.ToString().ToUpper().IndexOf("GROUP BY") + 8;
-                                                string qweq = finalstr.ToString().ToUpper().Substring(clc, ged - clc);
-                                                string[] fromSegments = qweq.Split('~');
+                                                int fromStart = fromPosition - 1;
+                                                int fromEnd = finalstr.ToString().ToUpper().IndexOf("GROUP BY") + 8;
+                                                string fromText = finalstr.ToString().ToUpper().Substring(fromStart, fromEnd - fromStart);
+                                                string[] fromSegments = fromText.Split('~');
                                                 foreach (string SelectSegment2 in fromSegments)
                                                 {
                                                     SqlCommand cmd1 = new SqlCommand("SP_Insertlevel2", con);
@@ -1129,9 +1129,9 @@ namespace ConvertApp
 
                                                     int cnt = cmd1.ExecuteNonQuery();
                                                 }
-                                                int tt = finalstr.ToString().ToUpper().IndexOf("GROUP BY") + 8;
-                                                int ttt = finalstr.ToString().ToUpper().IndexOf(";");
-                                                string groupbytext = finalstr.ToString().ToUpper().Substring(tt, ttt - tt);
+                                                int groupByStart = finalstr.ToString().ToUpper().IndexOf("GROUP BY") + 8;
+                                                int groupByEnd = finalstr.ToString().ToUpper().IndexOf(";");
+                                                string groupbytext = finalstr.ToString().ToUpper().Substring(groupByStart, groupByEnd - groupByStart);
                                                 if (groupbytext.Any(char.IsDigit))
                                                 {
                                                     if (groupbytext.Contains("HAVING COUNT(*) > 1"))
@@ -1185,10 +1185,10 @@ namespace ConvertApp
                                             }
                                             else
                                             {
-                                                int clc = startmerge - 1;
-                                                int ged = finalstr.ToString().ToUpper().IndexOf(";") + 1;
-                                                string qweq = finalstr.ToString().ToUpper().Substring(clc, ged - clc);
-                                                string[] fromSegments = qweq.Split('~');
+                                                int fromStart = fromPosition - 1;
+                                                int fromEnd = finalstr.ToString().ToUpper().IndexOf(";") + 1;
+                                                string fromText = finalstr.ToString().ToUpper().Substring(fromStart, fromEnd - fromStart);
+                                                string[] fromSegments = fromText.Split('~');
                                                 foreach (string SelectSegment2 in fromSegments)
                                                 {
                                                     SqlCommand cmd1 = new SqlCommand("SP_Insertlevel2", con);
@@ -1212,8 +1212,8 @@ namespace ConvertApp
                                         if (finalstr.ToString().ToUpper().Contains("VOLATILE"))
                                         {
                                             SelectSegment = Volatile(finalstr.ToString().ToUpper());
-                                            string[] iSelectCheking = SelectSegment.Split('~');
-                                            foreach (string SelectSegment2 in iSelectCheking)
+                                            string[] segments = SelectSegment.Split('~');
+                                            foreach (string SelectSegment2 in segments)
                                             {
                                                 SqlCommand cmd1 = new SqlCommand("SP_Insertlevel2", con);
                                                 cmd1.CommandType = CommandType.StoredProcedure;
@@ -1230,8 +1230,8 @@ namespace ConvertApp
                                         }
                                         else
                                         {
-                                            string[] iSelectCheking = finalstr.Split('~');
-                                            foreach (string SelectSegment2 in iSelectCheking)
+                                            string[] segments = finalstr.Split('~');
+                                            foreach (string SelectSegment2 in segments)
                                             {
                                                 SqlCommand cmd1 = new SqlCommand("SP_Insertlevel2", con);
                                                 cmd1.CommandType = CommandType.StoredProcedure;
@@ -1250,8 +1250,8 @@ namespace ConvertApp
                                     else if (dr["sql_type"].ToString() == "USELECT")
                                     {
                                         SelectSegment = MergeUpdate(finalstr.ToString().ToUpper());
-                                        string[] iSelectCheking = SelectSegment.Split('~');
-                                        foreach (string SelectSegment2 in iSelectCheking)
+                                        string[] segments = SelectSegment.Split('~');
+                                        foreach (string SelectSegment2 in segments)
                                         {
                                             SqlCommand cmd1 = new SqlCommand("SP_Insertlevel2", con);
                                             cmd1.CommandType = CommandType.StoredProcedure;
@@ -1268,8 +1268,8 @@ namespace ConvertApp
                                     }
                                     else
                                     {
-                                        string[] iSelectCheking = finalstr.Split('~');
-                                        foreach (string SelectSegment2 in iSelectCheking)
+                                        string[] segments = finalstr.Split('~');
+                                        foreach (string SelectSegment2 in segments)
                                         {
                                             SqlCommand cmd1 = new SqlCommand("SP_Insertlevel2", con);
                                             cmd1.CommandType = CommandType.StoredProcedure;
@@ -1301,9 +1301,9 @@ namespace ConvertApp
                     }
                 }
 
-                SqlCommand cmd22 = new SqlCommand("SP_ADD_VTL_PREFIX", con);
-                cmd22.CommandType = CommandType.StoredProcedure;
-                int cntt = cmd22.ExecuteNonQuery();
+                SqlCommand cmdPrefix = new SqlCommand("SP_ADD_VTL_PREFIX", con);
+                cmdPrefix.CommandType = CommandType.StoredProcedure;
+                int cntt = cmdPrefix.ExecuteNonQuery();
                 SqlCommand cmd3 = new SqlCommand("SP_Insertlevel_user", con);
                 cmd3.CommandType = CommandType.StoredProcedure;
                 cmd3.Parameters.AddWithValue("@business_process", DropDownListBusProc.SelectedValue);
@@ -1339,19 +1339,19 @@ namespace ConvertApp
             text = text.Replace("PRESERVE ROWS", "PRESERVE DEFINITION");
             if (text.Contains("ON COMMIT"))
             {
-                int gee = 0;
+                int indexStart = 0;
                 if (text.Contains("PRIMARY INDEX"))
                 {
                     if (text.Contains("UNIQUE"))
                     {
-                        gee = text.ToString().ToUpper().IndexOf("UNIQUE PRIMARY INDEX");
+                        indexStart = text.ToString().ToUpper().IndexOf("UNIQUE PRIMARY INDEX");
                     }
                     else
                     {
-                        gee = text.ToString().ToUpper().IndexOf("PRIMARY INDEX");
+                        indexStart = text.ToString().ToUpper().IndexOf("PRIMARY INDEX");
                     }
-                    int geef = text.ToString().ToUpper().IndexOf("ON COMMIT");
-                    string piece = text.ToString().ToUpper().Substring(gee, geef - gee);
+                    int commitStart = text.ToString().ToUpper().IndexOf("ON COMMIT");
+                    string piece = text.ToString().ToUpper().Substring(indexStart, commitStart - indexStart);
                     if (piece != "")
                     {
                         text = text.Replace(piece, "");
