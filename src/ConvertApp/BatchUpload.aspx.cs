@@ -399,10 +399,10 @@ namespace ConvertApp
         {
             if (!string.IsNullOrEmpty(searchTxt) && !string.IsNullOrEmpty(value))
             {
-                int fooIdx = searchTxt.IndexOf(value);
-                if (-1 < fooIdx)
+                int valueIdx = searchTxt.IndexOf(value);
+                if (-1 < valueIdx)
                 {
-                    int startIdx = fooIdx + value.Length;
+                    int startIdx = valueIdx + value.Length;
                     if (startIdx <= searchTxt.Length)
                     {
                         return searchTxt.Substring(startIdx);

@@ -36,7 +36,7 @@ namespace ConvertApp
 
                 con = obj.Connect();
 
-                string scirptname = "";
+                string scriptname = "";
                 string busprocessname = "";
 
                 SqlCommand cmdsqlt = new SqlCommand("SP_SelectSql_Type", con);
@@ -76,22 +76,22 @@ namespace ConvertApp
                     string sqlType = "";// To identify type of sql running
                     string lvl1prgtxt = "";
                     bool sqlmatch = false;
-                    scirptname = "";
+                    scriptname = "";
 
-                    StreamReader csvreader = new StreamReader(HP.InputStream);
-                    while ((line = csvreader.ReadLine()) != null)
+                    StreamReader reader = new StreamReader(HP.InputStream);
+                    while ((line = reader.ReadLine()) != null)
                     {
                         if ((line.Contains("Script Name") || line.Contains("Script name") || line.Contains("SCRIPT NAME") || line.Contains("script name")) && line.Contains(":"))
                         {
-                            scirptname = line.Split(':')[1];
+                            scriptname = line.Split(':')[1];
                             break;
                         }  
                     }
-                    scirptname = scirptname.Replace(" ", "");
-                    scirptname = scirptname.Replace("#", "");
-                    csvreader.BaseStream.Position = 0;
-                    csvreader.DiscardBufferedData();
-                    while ((line = csvreader.ReadLine()) != null)
+                    scriptname = scriptname.Replace(" ", "");
+                    scriptname = scriptname.Replace("#", "");
+                    reader.BaseStream.Position = 0;
+                    reader.DiscardBufferedData();
+                    while ((line = reader.ReadLine()) != null)
                     {
                         sqlmatch = false;
                         SqlCommand cmdInsert = new SqlCommand("SP_Insertlevel1", con);
@@ -109,7 +109,7 @@ namespace ConvertApp
                         cmdInsert.Parameters.AddWithValue("@business_process", busprocessname.Trim());
                         lvlsqlcnt++;
                         lvl1prgtxt = line;
-                        cmdInsert.Parameters.AddWithValue("@program_name", scirptname.Trim());
+                        cmdInsert.Parameters.AddWithValue("@program_name", scriptname.Trim());
                         cmdInsert.Parameters.AddWithValue("@line_num", lvlsqlcnt);
                         cmdInsert.Parameters.AddWithValue("@program_text", lvl1prgtxt);
                         foreach (DataTable dt in dssqlt.Tables)
@@ -182,7 +182,7 @@ namespace ConvertApp
                     SqlCommand cmdUpdsql = new SqlCommand("SP_UPDlevel1_SQLTYPE", con);
                     cmdUpdsql.CommandType = CommandType.StoredProcedure;
                     cmdUpdsql.Parameters.AddWithValue("@business_process", busprocessname.Trim());
-                    cmdUpdsql.Parameters.AddWithValue("@program_name", scirptname.Trim());
+                    cmdUpdsql.Parameters.AddWithValue("@program_name", scriptname.Trim());
                     int rowupdated = cmdUpdsql.ExecuteNonQuery();
 
 
@@ -190,7 +190,7 @@ namespace ConvertApp
                     SqlCommand cmdlvl = new SqlCommand("SP_SelectLevel0", con);
                     cmdlvl.CommandType = CommandType.StoredProcedure;
                     cmdlvl.Parameters.AddWithValue("@business_process", busprocessname.Trim());
-                    cmdlvl.Parameters.AddWithValue("@program_name", scirptname.Trim());
+                    cmdlvl.Parameters.AddWithValue("@program_name", scriptname.Trim());
                     SqlDataAdapter adapterlvl = new SqlDataAdapter(cmdlvl);
                     DataSet dslv = new DataSet();
                     adapterlvl.Fill(dslv);
@@ -256,7 +256,7 @@ namespace ConvertApp
                     SqlCommand cmdcolsplit = new SqlCommand("SP_SelectSqlToConvert", con);
                     cmdcolsplit.CommandType = CommandType.StoredProcedure;
                     cmdcolsplit.Parameters.AddWithValue("@business_process", busprocessname.Trim());
-                    cmdcolsplit.Parameters.AddWithValue("@program_name", scirptname.Trim());
+                    cmdcolsplit.Parameters.AddWithValue("@program_name", scriptname.Trim());
                     SqlDataAdapter adaptercolsplt = new SqlDataAdapter(cmdcolsplit);
                     DataSet dscolsplt = new DataSet();
                     adaptercolsplt.Fill(dscolsplt);
@@ -753,7 +753,7 @@ namespace ConvertApp
                     SqlCommand cmdlvl1 = new SqlCommand("SP_SelectLevel1", con);
                     cmdlvl1.CommandType = CommandType.StoredProcedure;
                     cmdlvl1.Parameters.AddWithValue("@business_process", busprocessname.Trim());
-                    cmdlvl1.Parameters.AddWithValue("@program_name", scirptname.Trim());
+                    cmdlvl1.Parameters.AddWithValue("@program_name", scriptname.Trim());
                     SqlDataAdapter adapterlvl1 = new SqlDataAdapter(cmdlvl1);
                     DataSet dslv1 = new DataSet();
                     adapterlvl1.Fill(dslv1);
@@ -1017,7 +1017,7 @@ namespace ConvertApp
                             SqlCommand cmdDB3Tables = new SqlCommand("SP_Selectlevel1SqlGrp", con);
                             cmdDB3Tables.CommandType = CommandType.StoredProcedure;
                             cmdDB3Tables.Parameters.AddWithValue("@business_process", busprocessname.Trim());
-                            cmdDB3Tables.Parameters.AddWithValue("@program_name", scirptname.Trim());
+                            cmdDB3Tables.Parameters.AddWithValue("@program_name", scriptname.Trim());
                             cmdDB3Tables.Parameters.AddWithValue("@sqlno", dr["sql_no"].ToString());
                             SqlDataAdapter adapterDB3Tables = new SqlDataAdapter(cmdDB3Tables);
                             DataSet dsDB3Tables = new DataSet();
@@ -1188,14 +1188,14 @@ namespace ConvertApp
                                                 if (substr5.Any(char.IsDigit))
                                                 {
 
-                                                    SqlCommand cmdDB3Select2ql = new SqlCommand("SP_CreateLevel2_grp_cols", con);
-                                                    cmdDB3Select2ql.CommandType = CommandType.StoredProcedure;
-                                                    cmdDB3Select2ql.Parameters.AddWithValue("@business_process", dr["lvl1_business_process"].ToString().Trim());
-                                                    cmdDB3Select2ql.Parameters.AddWithValue("@program_name", dr["lvl1_program_name"].ToString().Trim());
-                                                    cmdDB3Select2ql.Parameters.AddWithValue("@sql_no", dr["sql_no"].ToString());
-                                                    cmdDB3Select2ql.Parameters.AddWithValue("@lvl1_line_num", dr["lvl1_line_num"].ToString());
-                                                    cmdDB3Select2ql.Parameters.AddWithValue("@groupbytext", substr5.Replace("~", ""));
-                                                    int rowInserted2ql = cmdDB3Select2ql.ExecuteNonQuery();
+                                                    SqlCommand cmdDB3GroupCols = new SqlCommand("SP_CreateLevel2_grp_cols", con);
+                                                    cmdDB3GroupCols.CommandType = CommandType.StoredProcedure;
+                                                    cmdDB3GroupCols.Parameters.AddWithValue("@business_process", dr["lvl1_business_process"].ToString().Trim());
+                                                    cmdDB3GroupCols.Parameters.AddWithValue("@program_name", dr["lvl1_program_name"].ToString().Trim());
+                                                    cmdDB3GroupCols.Parameters.AddWithValue("@sql_no", dr["sql_no"].ToString());
+                                                    cmdDB3GroupCols.Parameters.AddWithValue("@lvl1_line_num", dr["lvl1_line_num"].ToString());
+                                                    cmdDB3GroupCols.Parameters.AddWithValue("@groupbytext", substr5.Replace("~", ""));
+                                                    int rowInserted2ql = cmdDB3GroupCols.ExecuteNonQuery();
                                                 }
                                                 else
                                                 {
@@ -1269,7 +1269,7 @@ namespace ConvertApp
                         SqlCommand cmdupdusr = new SqlCommand("SP_Insertlevel_user", con);
                         cmdupdusr.CommandType = CommandType.StoredProcedure;
                         cmdupdusr.Parameters.AddWithValue("@business_process", busprocessname.Trim());
-                        cmdupdusr.Parameters.AddWithValue("@program_name", scirptname);
+                        cmdupdusr.Parameters.AddWithValue("@program_name", scriptname);
                         int rowupdusr = cmdupdusr.ExecuteNonQuery();
                     }
                 }
@@ -1277,7 +1277,7 @@ namespace ConvertApp
                 DropDownListBusProc.SelectedValue = busprocessname;
 
                 BindProgram();
-                DropDownListProg.SelectedValue = scirptname.Replace(" ", "");
+                DropDownListProg.SelectedValue = scriptname.Replace(" ", "");
 
                 BindGrid();
 
