@@ -85,7 +85,7 @@ namespace ConvertApp
                         found = false;
                         SqlCommand cmdsp0 = new SqlCommand("SP_Insertlevel1", con);
                         cmdsp0.CommandType = System.Data.CommandType.StoredProcedure;
-                        if (file_folder.ToString() != "")
+                        if (file_folder != "")
                         {
                             strBustype = file_folder;
                         }

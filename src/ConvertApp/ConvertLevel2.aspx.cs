@@ -406,23 +406,22 @@ namespace ConvertApp
                                             selectPart = dr["lvl1_program_text"].ToString().ToUpper().Substring(startIndex2, endIndex2 - startIndex2);
                                             int searchIndex = 0;
 
-                                            while ((searchIndex = selectPart.ToString().ToUpper().IndexOf(fromWord, searchIndex)) != -1)
+                                            while ((searchIndex = selectPart.ToUpper().IndexOf(fromWord, searchIndex)) != -1)
                                             {
                                                 searchIndex += fromWord.Length;
                                                 ++counter2;
                                             }
-                                            int startIndex3 = dr["lvl1_program_text"].ToString().ToUpper().IndexOf(startText) + startText.Length;
                                             int findex2 = 0;
                                             if (counter2 > 1)
                                             {
-                                                findex2 = selectPart.ToString().ToUpper().LastIndexOf("FROM");
-                                                mainpart = selectPart.ToUpper().Substring(0, findex2 - 0);
+                                                findex2 = selectPart.ToUpper().LastIndexOf("FROM");
+                                                mainpart = selectPart.ToUpper().Substring(0, findex2);
 
                                             }
                                             else if (counter2 == 1)
                                             {
-                                                findex2 = selectPart.ToString().ToUpper().LastIndexOf("FROM");
-                                                mainpart = selectPart.ToUpper().Substring(0, findex2 - 0);
+                                                findex2 = selectPart.ToUpper().LastIndexOf("FROM");
+                                                mainpart = selectPart.ToUpper().Substring(0, findex2);
                                             }
                                             else
                                             {
@@ -493,7 +492,7 @@ namespace ConvertApp
 
                                 for (int i = 0; i < Math.Min(lstopenbrace.Count, lstclosebrace.Count); i++)
                                 {
-                                    string forSelect = mainString.ToString().ToUpper().Substring(lstopenbrace[i], lstclosebrace[i] - lstopenbrace[i]);
+                                    string forSelect = mainString.ToUpper().Substring(lstopenbrace[i], lstclosebrace[i] - lstopenbrace[i]);
                                     if (forSelect.Contains(','))
                                     {
                                         string SelectSegment = forSelect.Replace(",", "~");
@@ -569,7 +568,7 @@ namespace ConvertApp
                                         if (str.Contains(" "))
                                         {
                                             string str1 = str.TrimStart().Split(' ')[0];
-                                            strlist.Add(str1.ToString());
+                                            strlist.Add(str1);
                                         }
                                     }
                                     SelectSegment = string.Join(",", strlist);
@@ -1014,15 +1013,15 @@ namespace ConvertApp
 
                                     programtexts.Add(dr1["lvl1_program_text"].ToString().ToUpper()); //DATA LIST
                                 }
-                                if (cnt1 != (Convert.ToInt32(dr["sql_no"].ToString())))
+                                if (cnt1 != Convert.ToInt32(dr["sql_no"].ToString()))
                                 {
-                                    cnt1 = (Convert.ToInt32(dr["sql_no"].ToString()));
+                                    cnt1 = Convert.ToInt32(dr["sql_no"].ToString());
                                     string finalstr = string.Join("~ ", programtexts);
                                     if (finalstr.StartsWith("SELECT") && finalstr.EndsWith(";"))
                                     {
                                         if (!finalstr.Contains("FROM"))
                                         {
-                                            SelectSegment = finalstr.Replace("~", "").ToString().Trim(';') + " FROM DUAL;";
+                                            SelectSegment = finalstr.Replace("~", "").Trim(';') + " FROM DUAL;";
                                         }
                                         else
                                         {
@@ -1043,9 +1042,9 @@ namespace ConvertApp
                                     else if (dr["sql_type"].ToString() == "ISELECT")
                                     {
                                         int startIndex = 0;
-                                        int endIndex = finalstr.ToString().ToUpper().IndexOf("SELECT") + 6;
+                                        int endIndex = finalstr.ToUpper().IndexOf("SELECT") + 6;
 
-                                        SelectSegment = finalstr.ToString().ToUpper().Substring(startIndex, endIndex - startIndex);
+                                        SelectSegment = finalstr.ToUpper().Substring(startIndex, endIndex - startIndex);
                                         string[] segments = SelectSegment.Split('~');
                                         foreach (string SelectSegment2 in segments)
                                         {
@@ -1112,8 +1111,8 @@ namespace ConvertApp
                                             if (finalstr.Contains("GROUP BY"))
                                             {
                                                 int fromStart = fromPosition - 1;
-                                                int fromEnd = finalstr.ToString().ToUpper().IndexOf("GROUP BY") + 8;
-                                                string fromText = finalstr.ToString().ToUpper().Substring(fromStart, fromEnd - fromStart);
+                                                int fromEnd = finalstr.ToUpper().IndexOf("GROUP BY") + 8;
+                                                string fromText = finalstr.ToUpper().Substring(fromStart, fromEnd - fromStart);
                                                 string[] fromSegments = fromText.Split('~');
                                                 foreach (string SelectSegment2 in fromSegments)
                                                 {
@@ -1129,9 +1128,9 @@ namespace ConvertApp
 
                                                     int cnt = cmd1.ExecuteNonQuery();
                                                 }
-                                                int groupByStart = finalstr.ToString().ToUpper().IndexOf("GROUP BY") + 8;
-                                                int groupByEnd = finalstr.ToString().ToUpper().IndexOf(";");
-                                                string groupbytext = finalstr.ToString().ToUpper().Substring(groupByStart, groupByEnd - groupByStart);
+                                                int groupByStart = finalstr.ToUpper().IndexOf("GROUP BY") + 8;
+                                                int groupByEnd = finalstr.ToUpper().IndexOf(";");
+                                                string groupbytext = finalstr.ToUpper().Substring(groupByStart, groupByEnd - groupByStart);
                                                 if (groupbytext.Any(char.IsDigit))
                                                 {
                                                     if (groupbytext.Contains("HAVING COUNT(*) > 1"))
@@ -1186,8 +1185,8 @@ namespace ConvertApp
                                             else
                                             {
                                                 int fromStart = fromPosition - 1;
-                                                int fromEnd = finalstr.ToString().ToUpper().IndexOf(";") + 1;
-                                                string fromText = finalstr.ToString().ToUpper().Substring(fromStart, fromEnd - fromStart);
+                                                int fromEnd = finalstr.ToUpper().IndexOf(";") + 1;
+                                                string fromText = finalstr.ToUpper().Substring(fromStart, fromEnd - fromStart);
                                                 string[] fromSegments = fromText.Split('~');
                                                 foreach (string SelectSegment2 in fromSegments)
                                                 {
@@ -1209,9 +1208,9 @@ namespace ConvertApp
                                     }
                                     else if (dr["sql_type"].ToString() == "CREATE")
                                     {
-                                        if (finalstr.ToString().ToUpper().Contains("VOLATILE"))
+                                        if (finalstr.ToUpper().Contains("VOLATILE"))
                                         {
-                                            SelectSegment = Volatile(finalstr.ToString().ToUpper());
+                                            SelectSegment = Volatile(finalstr.ToUpper());
                                             string[] segments = SelectSegment.Split('~');
                                             foreach (string SelectSegment2 in segments)
                                             {
@@ -1249,7 +1248,7 @@ namespace ConvertApp
                                     }
                                     else if (dr["sql_type"].ToString() == "USELECT")
                                     {
-                                        SelectSegment = MergeUpdate(finalstr.ToString().ToUpper());
+                                        SelectSegment = MergeUpdate(finalstr.ToUpper());
                                         string[] segments = SelectSegment.Split('~');
                                         foreach (string SelectSegment2 in segments)
                                         {
@@ -1328,9 +1327,9 @@ namespace ConvertApp
         {
             string startText = ",";
             string endText = "(";
-            int startIndex = str.ToString().ToUpper().IndexOf(startText);
-            int endIndex = str.ToString().ToUpper().IndexOf(endText);
-            string removetext = str.ToString().ToUpper().Substring(startIndex, endIndex - startIndex);
+            int startIndex = str.ToUpper().IndexOf(startText);
+            int endIndex = str.ToUpper().IndexOf(endText);
+            string removetext = str.ToUpper().Substring(startIndex, endIndex - startIndex);
             string text = str.Replace(removetext, "");
             text = text.Replace("VOLATILE TABLE", "PRIVATE TEMPORARY TABLE");
             text = text.Replace("INTEGER", "NUMBER");
@@ -1344,14 +1343,14 @@ namespace ConvertApp
                 {
                     if (text.Contains("UNIQUE"))
                     {
-                        indexStart = text.ToString().ToUpper().IndexOf("UNIQUE PRIMARY INDEX");
+                        indexStart = text.ToUpper().IndexOf("UNIQUE PRIMARY INDEX");
                     }
                     else
                     {
-                        indexStart = text.ToString().ToUpper().IndexOf("PRIMARY INDEX");
+                        indexStart = text.ToUpper().IndexOf("PRIMARY INDEX");
                     }
-                    int commitStart = text.ToString().ToUpper().IndexOf("ON COMMIT");
-                    string piece = text.ToString().ToUpper().Substring(indexStart, commitStart - indexStart);
+                    int commitStart = text.ToUpper().IndexOf("ON COMMIT");
+                    string piece = text.ToUpper().Substring(indexStart, commitStart - indexStart);
                     if (piece != "")
                     {
                         text = text.Replace(piece, "");

@@ -96,7 +96,7 @@ namespace ConvertApp
                         sqlmatch = false;
                         SqlCommand cmdInsert = new SqlCommand("SP_Insertlevel1", con);
                         cmdInsert.CommandType = CommandType.StoredProcedure;
-                        if (foldnminitial.ToString() != "")
+                        if (foldnminitial != "")
                         {
                             busprocessname = foldnminitial;
                         }
@@ -463,7 +463,7 @@ namespace ConvertApp
                                             subqry2 = dr_seq["lvl1_program_text"].ToString().ToUpper().Substring(startindex1, endindex1 - startindex1);
 
                                             int startindex = 0;
-                                            while ((startindex = subqry2.ToString().ToUpper().IndexOf(str2, startindex)) != -1)
+                                            while ((startindex = subqry2.ToUpper().IndexOf(str2, startindex)) != -1)
                                             {
                                                 startindex += str2.Length;
                                                 seqno1++;
@@ -496,8 +496,8 @@ namespace ConvertApp
 
                                 if (seqno1 > 1)
                                 {
-                                    endindex6 = subqry2.ToString().ToUpper().LastIndexOf("FROM");
-                                    substr = subqry2.ToUpper().Substring(0, endindex6 - 0);
+                                    endindex6 = subqry2.ToUpper().LastIndexOf("FROM");
+                                    substr = subqry2.ToUpper().Substring(0, endindex6);
                                 }
                                 else
                                 {
@@ -553,7 +553,7 @@ namespace ConvertApp
 
                                 for (int i = 0; i < Math.Min(openBracket.Count, closeBracket.Count); i++)
                                 {
-                                    string fromData = subqry1.ToString().ToUpper().Substring(openBracket[i], closeBracket[i] - openBracket[i]);
+                                    string fromData = subqry1.ToUpper().Substring(openBracket[i], closeBracket[i] - openBracket[i]);
 
                                     if (fromData.Contains(','))
                                     {
@@ -635,7 +635,7 @@ namespace ConvertApp
                                         if (v.Contains(" "))
                                         {
                                             string firstword1 = v.TrimStart().Split(' ')[0];
-                                            firstword.Add(firstword1.ToString());
+                                            firstword.Add(firstword1);
                                         }
                                     }
 
@@ -1043,7 +1043,7 @@ namespace ConvertApp
                                     {
                                         if (!str.Contains("FROM"))
                                         {
-                                            qry = str.Replace("~", "").ToString().Trim(';') + " FROM DUAL;";
+                                            qry = str.Replace("~", "").Trim(';') + " FROM DUAL;";
                                         }
                                         else
                                         {
@@ -1067,8 +1067,8 @@ namespace ConvertApp
                                     {
 
                                         int startindex3 = 0;
-                                        int endindex3 = str.ToString().ToUpper().IndexOf("SELECT") + 6;
-                                        qry = str.ToString().ToUpper().Substring(startindex3, endindex3 - startindex3);
+                                        int endindex3 = str.ToUpper().IndexOf("SELECT") + 6;
+                                        qry = str.ToUpper().Substring(startindex3, endindex3 - startindex3);
                                         foreach (var fqry in qry.Split('~'))
                                         {
                                             SqlCommand cmdDB3Select = new SqlCommand("SP_Insertlevel2", con);
@@ -1161,8 +1161,8 @@ namespace ConvertApp
                                             {
 
                                                 int startindex6 = endindex4 - 1;
-                                                int endindex6 = str.ToString().ToUpper().IndexOf("GROUP BY") + 8;
-                                                string substr6 = str.ToString().ToUpper().Substring(startindex6, endindex6 - startindex6);
+                                                int endindex6 = str.ToUpper().IndexOf("GROUP BY") + 8;
+                                                string substr6 = str.ToUpper().Substring(startindex6, endindex6 - startindex6);
 
                                                 foreach (var gqry in substr6.Split('~'))
                                                 {
@@ -1181,9 +1181,9 @@ namespace ConvertApp
 
 
 
-                                                int startindex5 = str.ToString().ToUpper().IndexOf("GROUP BY") + 8;
-                                                int endindex5 = str.ToString().ToUpper().IndexOf(";");
-                                                string substr5 = str.ToString().ToUpper().Substring(startindex5, endindex5 - startindex5);
+                                                int startindex5 = str.ToUpper().IndexOf("GROUP BY") + 8;
+                                                int endindex5 = str.ToUpper().IndexOf(";");
+                                                string substr5 = str.ToUpper().Substring(startindex5, endindex5 - startindex5);
 
                                                 if (substr5.Any(char.IsDigit))
                                                 {
@@ -1223,8 +1223,8 @@ namespace ConvertApp
                                             {
 
                                                 int startindex6 = endindex4 - 1;
-                                                int endindex6 = str.ToString().ToUpper().IndexOf(";");
-                                                string substr6 = str.ToString().ToUpper().Substring(startindex6, endindex6 - startindex6);
+                                                int endindex6 = str.ToUpper().IndexOf(";");
+                                                string substr6 = str.ToUpper().Substring(startindex6, endindex6 - startindex6);
 
                                                 foreach (var qry2 in substr6.Split('~'))
                                                 {
