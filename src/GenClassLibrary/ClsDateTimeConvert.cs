@@ -7,8 +7,7 @@ namespace GenClassLibrary
 
         public string ConvertDate(string dt)
         {
-            string date = dt;
-            string[] sp = date.Split(new char[] { '-' });
+            string[] sp = dt.Split(new char[] { '-' });
             DateTime t = new DateTime(Convert.ToInt32(sp[2]), Convert.ToInt32(sp[1]), Convert.ToInt32(sp[0]));
             return string.Format("{0:MM-dd-yyyy}", t);
 
@@ -16,8 +15,7 @@ namespace GenClassLibrary
 
         public DateTime ConvertDate3(string dt)
         {
-            string date = dt;
-            string[] sp = date.Split(new char[] { '-' });
+            string[] sp = dt.Split(new char[] { '-' });
             DateTime t = new DateTime(Convert.ToInt32(sp[2]), Convert.ToInt32(sp[1]), Convert.ToInt32(sp[0]));
             return Convert.ToDateTime(string.Format("{0:MM-dd-yyyy}", t), System.Globalization.CultureInfo.InvariantCulture);
 
@@ -25,16 +23,14 @@ namespace GenClassLibrary
 
         public DateTime ConvertDate1(string dt)
         {
-            string date = dt;
-            string[] sp = date.Split(new char[] { '/' });
+            string[] sp = dt.Split(new char[] { '/' });
             DateTime t = new DateTime(Convert.ToInt32(sp[2]), Convert.ToInt32(sp[1]), Convert.ToInt32(sp[0]));
             return Convert.ToDateTime(string.Format(System.Globalization.CultureInfo.InvariantCulture, "{0:MM/dd/yyyy}", t), System.Globalization.CultureInfo.InvariantCulture);
         }
 
         public DateTime ConvertDate2(string dt)
         {
-            string date = dt;
-            string[] sp = date.Split(new char[] { '-' });
+            string[] sp = dt.Split(new char[] { '-' });
             DateTime t = new DateTime(Convert.ToInt32(sp[2]), Convert.ToInt32(sp[1]), Convert.ToInt32(sp[0]));
             return t;
         }

@@ -180,11 +180,8 @@ namespace GenClassLibrary
             {
                 if (code != "")
                 {
-                    string convert = null;
-                    convert = code.ToString();
-                    byte[] encodearray = System.Text.Encoding.ASCII.GetBytes(convert);
-                    string base64encode = null;
-                    base64encode = Convert.ToBase64String(encodearray);
+                    byte[] encodearray = System.Text.Encoding.ASCII.GetBytes(code);
+                    string base64encode = Convert.ToBase64String(encodearray);
                     encode = HttpUtility.UrlEncode(base64encode);
                 }
             }
@@ -201,11 +198,7 @@ namespace GenClassLibrary
             {
                 if (code != "")
                 {
-                    string grp = null;
-                    grp = code;
-
-                    string replace = null;
-                    replace = HttpUtility.UrlDecode(grp);
+                    string replace = HttpUtility.UrlDecode(code);
                     byte[] decodearray = Convert.FromBase64String(replace);
                     decode = System.Text.Encoding.ASCII.GetString(decodearray);
                 }
@@ -265,8 +258,7 @@ namespace GenClassLibrary
         {
             try
             {
-                FormsAuthenticationTicket authTicket = null;
-                authTicket = new FormsAuthenticationTicket(1, "EltaVan", DateTime.Now, DateTime.Now.AddMinutes(10), false, "");
+                FormsAuthenticationTicket authTicket = new FormsAuthenticationTicket(1, "EltaVan", DateTime.Now, DateTime.Now.AddMinutes(10), false, "");
                 string hashCookies = FormsAuthentication.Encrypt(authTicket);
                 System.Web.HttpContext.Current.Session["AuthTokenPage"] = hashCookies;
             }
@@ -302,7 +294,6 @@ namespace GenClassLibrary
             string filePath;
 
 
-            string strGenFile = null;
             DateTime YourDateTime = DateTime.Now;
             string format = "dd.MM.yyyy_HH.mm.ss_fff_tt";
             string res = null;
@@ -316,8 +307,7 @@ namespace GenClassLibrary
                 filename = extensionname.ToString() + YourDateTime.ToString(format) + filename;
                 filePath = Path.Combine(serverPath, filename);
                 uploadfile.PostedFile.SaveAs(filePath);
-                strGenFile = "~/UploadFile/" + userid.ToString() + "/" + filename;
-                res = filename.ToString();
+                res = filename;
 
             }
             catch (DirectoryNotFoundException doesntexist)
@@ -335,12 +325,8 @@ namespace GenClassLibrary
             try
             {
                 System.IO.BinaryReader b = new System.IO.BinaryReader(f1.PostedFile.InputStream);
-                string binData;
-                Byte b1;
-                binData = "";
-                binData = b.ReadByte().ToString();
-                b1 = b.ReadByte();
-                binData += b1.ToString();
+                string binData = b.ReadByte().ToString();
+                binData += b.ReadByte().ToString();
                 if (binData == "7173" || binData == "255216" || binData == "6677" || binData == "13780" || binData == "255224") // jpg - gif - bmp - png - jpeg image extensions
                 {
                     return true;
@@ -515,9 +501,7 @@ namespace GenClassLibrary
             try
             {
                 SqlCommand cmd;
-                DataSet DSAdd = new DataSet();
-                string qry = null;
-                qry = "sp_setup_selectsystemparameter";
+                string qry = "sp_setup_selectsystemparameter";
                 cmd = new SqlCommand(qry, conn);
                 cmd.CommandType = CommandType.StoredProcedure;
                 cmd.Parameters.Add("@ParameterName", SqlDbType.VarChar, 50).Value = "AdminEmail";
