@@ -130,8 +130,6 @@ namespace  DataAccess
                         SqlConnection conn = ob.Connect();
             try
             {
-                DataSet ds = new DataSet();
-
                 SqlCommand sqlNewCmd = new SqlCommand("sp_setup_selectsystemparameter", conn);
                 sqlNewCmd.CommandType = CommandType.StoredProcedure;
 
@@ -166,8 +164,6 @@ namespace  DataAccess
            SqlConnection conn = ob.Connect();
             try
             {
-                DataSet ds = new DataSet();
-
                 SqlCommand sqlNewCmd = new SqlCommand("sp_setup_selectsystemparameter", conn);
                 sqlNewCmd.CommandType = CommandType.StoredProcedure;
 
@@ -205,8 +201,6 @@ namespace  DataAccess
                        SqlConnection conn = ob.Connect();
             try
             {
-                DataSet ds = new DataSet();
-
                 SqlCommand sqlNewCmd = new SqlCommand("sp_setup_selectsystemparameter", conn);
                 sqlNewCmd.CommandType = CommandType.StoredProcedure;
 
@@ -241,8 +235,6 @@ namespace  DataAccess
           SqlConnection conn = ob.Connect();
             try
             {
-                DataSet ds = new DataSet();
-
                 SqlCommand sqlNewCmd = new SqlCommand("sp_setup_selectsystemparameter", conn);
                 sqlNewCmd.CommandType = CommandType.StoredProcedure;
 
@@ -281,8 +273,6 @@ namespace  DataAccess
             SqlConnection conn = ob.Connect();
             try
             {
-                DataSet ds = new DataSet();
-
                 SqlCommand sqlNewCmd = new SqlCommand(argStoredProcedureName, conn);
                 sqlNewCmd.CommandType = CommandType.StoredProcedure;
 
@@ -320,8 +310,6 @@ namespace  DataAccess
             SqlConnection conn = ob.Connect();
             try
             {
-                DataSet ds = new DataSet();
-
                 SqlCommand sqlNewCmd = new SqlCommand(argStoredProcedureName, conn);
                 sqlNewCmd.CommandType = CommandType.StoredProcedure;
 
@@ -374,8 +362,6 @@ namespace  DataAccess
                         SqlConnection conn = ob.Connect();
             try
             {
-                DataSet ds = new DataSet();
-
                 SqlCommand sqlNewCmd = new SqlCommand(argStoredProcedureName, conn);
                 sqlNewCmd.CommandType = CommandType.StoredProcedure;
 
@@ -405,8 +391,6 @@ namespace  DataAccess
             SqlConnection conn = ob.Connect();
             try
             {
-                DataSet ds = new DataSet();
-
                 SqlCommand sqlNewCmd = new SqlCommand(argStoredProcedureName, conn);
                 sqlNewCmd.CommandType = CommandType.StoredProcedure;
 
@@ -448,8 +432,6 @@ namespace  DataAccess
                         SqlConnection conn = ob.Connect();
             try
             {
-                DataSet ds = new DataSet();
-
                 SqlCommand sqlNewCmd = new SqlCommand(argStoredProcedureName, conn);
                 sqlNewCmd.CommandType = CommandType.StoredProcedure;
 
@@ -493,9 +475,6 @@ namespace  DataAccess
 
             try
             {
-                SqlDataAdapter objda = new SqlDataAdapter();           
-                DataSet dsnew = new DataSet();
-
                 SqlCommand sqlNewCmd = new SqlCommand(argStoredProcedureName, conn);
                 sqlNewCmd.CommandType = CommandType.StoredProcedure;
 
@@ -600,9 +579,6 @@ namespace  DataAccess
 
             try
             {
-                SqlDataAdapter objda = new SqlDataAdapter();
-                DataSet dsnew = new DataSet();
-
                 SqlCommand sqlNewCmd = new SqlCommand(argStoredProcedureName, conn);
                 sqlNewCmd.CommandType = CommandType.StoredProcedure;
 
@@ -647,7 +623,6 @@ namespace  DataAccess
             try
             {
                 List<string> returnValue = new List<string>();
-                SqlDataAdapter objda = new SqlDataAdapter();
                 SqlCommand sqlNewCmd = new SqlCommand(argStoredProcedureName, conn);
                 sqlNewCmd.CommandType = CommandType.StoredProcedure;
 
@@ -790,8 +765,6 @@ namespace  DataAccess
             SqlConnection conn = ob.Connect();
             try
             {
-                DataSet ds = new DataSet();
-
                 SqlCommand sqlNewCmd = new SqlCommand(argStoredProcedureName, conn);
                 sqlNewCmd.CommandType = CommandType.StoredProcedure;
 
@@ -844,8 +817,6 @@ namespace  DataAccess
                         SqlConnection conn = ob.Connect();
             try
             {
-                DataSet ds = new DataSet();
-
                 SqlCommand sqlNewCmd = new SqlCommand(argStoredProcedureName, conn);
                 sqlNewCmd.CommandType = CommandType.StoredProcedure;
 
@@ -925,8 +896,8 @@ namespace  DataAccess
             myDataTable.DataRows = new List<SqlDataRow>();
 
             SqlConnection conn;
-            string sqlConnecttInfo = ConfigurationManager.ConnectionStrings["IMConn"].ConnectionString;
-            conn = new SqlConnection(sqlConnecttInfo);
+            string sqlConnectInfo = ConfigurationManager.ConnectionStrings["IMConn"].ConnectionString;
+            conn = new SqlConnection(sqlConnectInfo);
 
             #region Sqlconn
             try
@@ -950,7 +921,7 @@ namespace  DataAccess
                     for (int cellCounter = 0; cellCounter < queryResult.FieldCount; cellCounter++)
                     {
                         SqlDataCell myCell = new SqlDataCell();
-                        myCell.ColumnName = queryResult.GetName(cellCounter).ToString();
+                        myCell.ColumnName = queryResult.GetName(cellCounter);
                         myCell.DataType = queryResult.GetDataTypeName(cellCounter);
 
                         if (queryResult.IsDBNull(cellCounter))
@@ -1107,8 +1078,8 @@ namespace  DataAccess
         public static void performMultiParameterNonQueryStoredProcedure(string argStoredProcedureName, List<SqlParameter> argParameters)
         {
             SqlConnection conn;
-            string sqlConnecttInfo = ConfigurationManager.AppSettings.Get("Fenmeza");
-            conn = new SqlConnection(sqlConnecttInfo);
+            string sqlConnectInfo = ConfigurationManager.AppSettings.Get("Fenmeza");
+            conn = new SqlConnection(sqlConnectInfo);
 
             #region sqlconn
             try
@@ -1167,13 +1138,13 @@ namespace  DataAccess
             return argTable.DataRows[lastRow].DataCells[lastColumn];
         }
 
-        public static bool testMultiParameterStoredProcedureSucess(string argStoredProceudreName, List<SqlParameter> argSqlParameters)
+        public static bool testMultiParameterStoredProcedureSucess(string argStoredProcedureName, List<SqlParameter> argSqlParameters)
         {
             bool success = false;
             SqlParameter returnValueParameter = new SqlParameter("@returncode", SqlDbType.Bit);
             returnValueParameter.Direction = ParameterDirection.Output;
             argSqlParameters.Add(returnValueParameter);
-                        DataAccessUtility.performMultiParameterNonQueryStoredProcedureWithOutputParameter(argStoredProceudreName, argSqlParameters);
+                        DataAccessUtility.performMultiParameterNonQueryStoredProcedureWithOutputParameter(argStoredProcedureName, argSqlParameters);
             try
             {
                 success = bool.Parse(returnValueParameter.Value.ToString());
@@ -1249,7 +1220,7 @@ namespace  DataAccess
                     for (int cellCounter = 0; cellCounter < queryResult.FieldCount; cellCounter++)
                     {
                         SqlDataCell myCell = new SqlDataCell();
-                        myCell.ColumnName = queryResult.GetName(cellCounter).ToString();
+                        myCell.ColumnName = queryResult.GetName(cellCounter);
                         myCell.DataType = queryResult.GetDataTypeName(cellCounter);
 
                         if (queryResult.IsDBNull(cellCounter))
@@ -1355,7 +1326,7 @@ namespace  DataAccess
         {
             get
             {
-                return HttpContext.Current.User.Identity.Name.ToString().ToUpper();
+                return HttpContext.Current.User.Identity.Name.ToUpper();
 
             }
         }
@@ -1414,7 +1385,6 @@ namespace  DataAccess
             try
             {
                 List<string> returnValue = new List<string>();
-                SqlDataAdapter objda = new SqlDataAdapter();
                 SqlCommand sqlNewCmd = new SqlCommand(argStoredProcedureName, conn);
                 sqlNewCmd.CommandType = CommandType.StoredProcedure;
 
