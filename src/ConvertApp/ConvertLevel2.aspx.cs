@@ -556,8 +556,7 @@ namespace ConvertApp
                                 string endText = ")";
                                 int startIndex = dr["lvl1_program_text"].ToString().ToUpper().IndexOf(startText) + startText.Length;
                                 int endIndex = dr["lvl1_program_text"].ToString().ToUpper().IndexOf(endText);
-                                string SelectSegment = "";
-                                SelectSegment = dr["lvl1_program_text"].ToString().ToUpper().Substring(startIndex, endIndex - startIndex);
+                                string SelectSegment = dr["lvl1_program_text"].ToString().ToUpper().Substring(startIndex, endIndex - startIndex);
                                 SelectSegment = SelectSegment.TrimStart();
                                 if (SelectSegment.Contains(","))
                                 {

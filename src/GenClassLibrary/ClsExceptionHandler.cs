@@ -26,7 +26,7 @@ namespace GenClassLibrary
                     System.IO.Directory.CreateDirectory(HttpContext.Current.Server.MapPath("/Error"));
 
                 //create file
-                string path = HttpContext.Current.Server.MapPath("/Error/") + "" + DateTime.Today.ToString("dd-MM-yyyy") + ".txt";
+                string path = HttpContext.Current.Server.MapPath("/Error/") + DateTime.Today.ToString("dd-MM-yyyy") + ".txt";
 
                 if (!File.Exists(path))
                 {
