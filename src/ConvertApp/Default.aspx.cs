@@ -1195,7 +1195,7 @@ namespace ConvertApp
                                                     cmdDB3GroupCols.Parameters.AddWithValue("@sql_no", dr["sql_no"].ToString());
                                                     cmdDB3GroupCols.Parameters.AddWithValue("@lvl1_line_num", dr["lvl1_line_num"].ToString());
                                                     cmdDB3GroupCols.Parameters.AddWithValue("@groupbytext", substr5.Replace("~", ""));
-                                                    int rowInserted2ql = cmdDB3GroupCols.ExecuteNonQuery();
+                                                    int rowInsertedGroupCols = cmdDB3GroupCols.ExecuteNonQuery();
                                                 }
                                                 else
                                                 {
